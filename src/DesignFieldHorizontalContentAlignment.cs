@@ -1,0 +1,12 @@
+namespace CEActValidation
+{
+	/// <summary>
+	/// Content (textbox text) horizontal alignment
+	/// </summary>
+	public enum DesignFieldHorizontalContentAlignment
+	{
+		Left,
+		Center,
+		Right
+	}
+}

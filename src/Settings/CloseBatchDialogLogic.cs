@@ -1,0 +1,12 @@
+namespace CEActValidation.Settings
+{
+	/// <summary>
+	/// How the dialog shown when closing a batch behaves.
+	/// </summary>
+	public enum CloseBatchDialogLogic
+	{
+		FocusNo,
+		FocusYes,
+		NoDialog
+	}
+}

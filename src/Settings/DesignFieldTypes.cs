@@ -1,0 +1,9 @@
+namespace CEActValidation.Settings
+{
+	public enum DesignFieldTypes
+	{
+		Textbox,
+		Checkbox,
+		Combobox,
+	}
+}

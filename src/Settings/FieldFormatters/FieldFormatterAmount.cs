@@ -1,0 +1,145 @@
+using System;
+using System.Linq;
+using System.Threading;
+using CECommon;
+using CECommon.Interfaces;
+using CECommon.Structures;
+
+namespace CEActValidation.Settings.FieldFormatters
+{
+  //this field formatter class cleans up all char except 0-9, - and . (three decimals only supported for input when allowed, output is rounded to the output decimal count)
+  [Serializable]
+  public class FieldFormatterAmount : FieldFormatterBase
+  {
+    public override FieldFormatterTypes FieldFormatterType { get { return FieldFormatterTypes.Amount; } }
+    public FieldFormatterAmount()
+    {
+      OutputDecimalCount = 2;
+      OutputDecimalSign = ".";
+    }
+    public bool AllowNegativeAmounts { get; set; }
+    public bool AllowThreeDecimals { get; set; }
+    public bool DefaultEmptyField { get; set; }
+    public string OutputDecimalSign { get; set; }
+    public int OutputDecimalCount { get; set; }
+    public override string FormatValue(string value, Action<string> logMsg, Action<string> logInfo, CancellationToken ct, SrcApplications source)
+    {
+      if (string.IsNullOrWhiteSpace(value))
+      {
+        if (DefaultEmptyField)
+        {
+          // Builds zero with OutputDecimalCount zeros after the sign. A count of 2 gives "0.00"
+          // and a count of 0 gives "0".
+          return ("0" + (OutputDecimalCount > 0 ? OutputDecimalSign : "")).PadRight(OutputDecimalCount > 0 ? 2 + OutputDecimalCount : 1 + OutputDecimalCount, '0');
+        }
+        return "";
+      }
+      value = value.Replace(" ", "");//remove all spaces
+      value = value.Replace(",", ".");//change comma into decimal point
+      if (!AllowNegativeAmounts)
+      {
+        value = value.Replace("-", "");//remove all hyphens
+      }
+      else
+      {
+        // When negatives are allowed, a trailing ".-" is dropped, so "12.-" becomes "12".
+        value = value.Replace(".-", "");//remove decimalpoints followed by a hyphen
+      }
+      //remove all chars except allowed ine numbers
+      var allowed = "0123456789-.";
+      var intermediate = "";
+      foreach (char character in value)
+      {
+        if (allowed.Contains(character))
+        {
+          intermediate += character;
+        }
+      }
+      //convert amount string to decimal
+      var iamount = 0;
+      var amount = (decimal)0;
+      var isNeg = false;
+      // A trailing hyphen marks a negative amount. Every hyphen is then removed, so "12.50-"
+      // becomes "12.50" with isNeg set.
+      if (intermediate.EndsWith("-"))
+      {
+        intermediate = intermediate.Replace("-", "");
+        isNeg = true;
+      }
+      // Two decimals apply only when the point is third from the end and at least one digit comes
+      // before it. "12.50" gives 12.5, but ".50" has length 3, falls through to the no-decimal
+      // branch and gives 50.
+      if (intermediate.LastIndexOf(".") == intermediate.Length - 3 && intermediate.Length > 3)
+      {
+        //two decimals
+        intermediate = intermediate.Replace(".", "");
+        // The whole part is parsed as int, so it must fit in int range. Its sign is copied to the
+        // fraction: "-1.50" gives -1 + (-1 * 50 / 100) = -1.5.
+        iamount = int.Parse(intermediate.Substring(0, intermediate.Length - 2));
+        amount = (iamount < 0 ? -1 : 1) * decimal.Parse(intermediate.Substring(intermediate.Length - 2)) / 100 + iamount;
+      }
+      else if (AllowThreeDecimals && intermediate.LastIndexOf(".") == intermediate.Length - 4 && intermediate.Length > 3)
+      {
+        //three decimals
+        intermediate = intermediate.Replace(".", "");
+        // Same as the two-decimal case with 1000 as divisor. "1.234" gives 1 + 234 / 1000 = 1.234.
+        iamount = int.Parse(intermediate.Substring(0, intermediate.Length - 3));
+        amount = (iamount < 0 ? -1 : 1) * decimal.Parse(intermediate.Substring(intermediate.Length - 3)) / 1000 + iamount;
+      }
+      else
+      {
+        //no decimals
+        intermediate = intermediate.Replace(".", "");
+        // A point that is not in a decimal position is treated as a separator and dropped, so
+        // "1.234.567" parses as 1234567.
+        amount = decimal.Parse(intermediate);
+      }
+      // Only a positive amount is flipped. A value with a leading hyphen is already negative from
+      // parsing and stays negative.
+      if (isNeg && amount > decimal.Zero)
+
+      {
+        amount = -amount;
+      }
+      // Math.Round defaults to round-half-to-even, so 2.345 with 2 decimals gives 2.34.
+      var outp = Math.Round(amount, OutputDecimalCount);//round to the output decimal count
+      // "F" formatting uses the current culture's decimal separator. Both comma and point are
+      // mapped to OutputDecimalSign, so the result does not depend on the culture.
+      return outp.ToString("F" + OutputDecimalCount).Replace(",", OutputDecimalSign).Replace(".", OutputDecimalSign);
+    }
+    public override System.Xml.XmlElement SaveToXml(System.Xml.XmlDocument xml)
+    {
+      var res = base.SaveToXml(xml);
+      var node = xml.CreateElement("DefaultEmptyField");
+      node.InnerText = DefaultEmptyField.ToString();
+      res.AppendChild(node);
+      node = xml.CreateElement("AllowNegativeAmounts");
+      node.InnerText = AllowNegativeAmounts.ToString();
+      res.AppendChild(node);
+      node = xml.CreateElement("AllowThreeDecimals");
+      node.InnerText = AllowThreeDecimals.ToString();
+      res.AppendChild(node);
+      node = xml.CreateElement("DefaultEmptyField");
+      node.InnerText = DefaultEmptyField.ToString();
+      res.AppendChild(node);
+      node = xml.CreateElement("OutputDecimalCount");
+      node.InnerText = OutputDecimalCount.ToString();
+      res.AppendChild(node);
+      node = xml.CreateElement("OutputDecimalSign");
+      node.InnerText = OutputDecimalSign;
+      res.AppendChild(node);
+      return res;
+    }
+    public override ISettingsObject LoadFromXml(System.Xml.XmlNode xnMain, bool optional)
+    {
+      base.LoadFromXml(xnMain, optional);
+      DefaultEmptyField = SettingsLoader.LoadBoolean(xnMain, "DefaultEmptyField", optional);
+      AllowNegativeAmounts = SettingsLoader.LoadBoolean(xnMain, "AllowNegativeAmounts", optional);
+      AllowThreeDecimals = SettingsLoader.LoadBoolean(xnMain, "AllowThreeDecimals", optional);
+      DefaultEmptyField = SettingsLoader.LoadBoolean(xnMain, "DefaultEmptyField", optional);
+      OutputDecimalSign = SettingsLoader.LoadString(xnMain, "OutputDecimalSign", optional);
+      OutputDecimalCount = SettingsLoader.LoadInteger(xnMain, "OutputDecimalCount", optional);
+      return this;
+    }
+  }
+}

@@ -1,0 +1,7 @@
+namespace CEActValidation.Settings
+{
+	public enum ValidationButtonActions
+	{
+		Script
+	}
+}

@@ -1,0 +1,11 @@
+using CEActFileConverter.Settings;
+
+namespace CEActValidation.Settings
+{
+	public enum ValidationExportQuality
+	{
+		High,
+		Normal,
+		Low,
+	}
+}

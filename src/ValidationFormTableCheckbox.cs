@@ -1,0 +1,10 @@
+using System;
+
+namespace CEActValidation
+{
+    [Serializable]
+    public class ValidationFormTableCheckbox : ValidationFormTableTextbox
+    {
+   
+    }
+}

@@ -1,7 +1,6 @@
 using CECommon;
 using CECommon.Enumerator;
 using CECommon.Interfaces;
-using CECommon.Shared;
 using CECommon.Structures;
 using CEScripting;
 using CEScriptObjects;

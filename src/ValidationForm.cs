@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using CECommon.Settings;
-using CECommon.Shared;
 using System.Reflection;
 using System.IO;
 using CEActValidation.Settings;

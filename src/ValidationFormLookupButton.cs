@@ -1,6 +1,5 @@
 using CECommon;
 using CECommon.Interfaces;
-using CECommon.Shared;
 using CECommon.Structures;
 using System;
 using System.Collections.Generic;

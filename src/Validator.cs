@@ -169,10 +169,10 @@ namespace CEActValidation
                     docProcess.AllExportDocuments.ForEach(p => p.IsPartialValidationValid = null);
                     string scriptName = baseSettings.Name;
 
-                    // With ContinueWorkflow, the batch is closed as complete and exported to the
+                    // With SendToValidationModule, the batch is closed as complete and exported to the
                     // validation module. The export only happens when running inside the process
                     // assembly.
-                    if (settings.InvalidValidationAction == InvalidValidationActions.ContinueWorkflow)
+                    if (settings.InvalidValidationAction == InvalidValidationActions.SendToValidationModule)
                     {
                         docProcess.Process.ActivityState = ActivityStates.ValidationComplete;
 

@@ -8,7 +8,6 @@ using CECommon;
 using CECommon.Interfaces;
 using CECommon.Settings;
 using CEActValidation.Settings.ValidationRules;
-using CEActValidation.Settings.ValidationRules.ValidationTypes;
 using System.Data.SqlTypes;
 using CEActExtraction.Settings.Patterns.PatternTypes;
 using CEActExtraction.Settings.ExtractionTypes;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Xml;
 using CECommon;
-using CECommon.Enumarations;
 using CECommon.Extensions;
 using CECommon.Interfaces;
 using CECommon.Settings;
@@ -12,8 +11,6 @@ using CEScripting;
 using CEActExtraction.Settings;
 using CEActExtraction.Settings.ExtractionTypes;
 using CEActValidation.Settings.ValidationRules;
-using Database = CEActExtraction.Settings.ExtractionTypes.Database;
-using ValidationRule = CEActValidation.Settings.ValidationRules.ValidationRule;
 using Newtonsoft.Json;
 
 namespace CEActValidation.Settings

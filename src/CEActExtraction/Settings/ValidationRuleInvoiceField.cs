@@ -2,7 +2,6 @@ using CECommon;
 using CECommon.Enumerator;
 using CECommon.Interfaces;
 using CECommon.Settings;
-using CECommon.Shared;
 using System;
 using System.Collections.Generic;
 

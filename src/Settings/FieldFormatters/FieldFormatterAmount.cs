@@ -22,7 +22,7 @@ namespace CEActValidation.Settings.FieldFormatters
     public bool DefaultEmptyField { get; set; }
     public string OutputDecimalSign { get; set; }
     public int OutputDecimalCount { get; set; }
-    public override string FormatValue(string value, Action<string> logMsg, Action<string> logInfo, CancellationToken ct, SrcApplications source)
+    public override string FormatValue(string value, Action<string> logMsg = null, Action<string> logInfo = null, CancellationToken ct = default, SrcApplications source = SrcApplications.Validation)
     {
       if (string.IsNullOrWhiteSpace(value))
       {

@@ -23,7 +23,7 @@ namespace CEActValidation.Settings.FieldFormatters
     public Guid ProjectId { get; set; }
     public virtual string Name { get; set; }
     public string Description { get; set; }
-    public abstract string FormatValue(string value, Action<string> logMsg, Action<string> logInfo, CancellationToken ct, SrcApplications source);
+    public abstract string FormatValue(string value, Action<string> logMsg = null, Action<string> logInfo = null, CancellationToken ct = default, SrcApplications source = SrcApplications.Validation);
     //ISettingsObject implementation
     public virtual System.Xml.XmlElement SaveToXml(System.Xml.XmlDocument xml)
     {

@@ -92,7 +92,7 @@ namespace CEActValidation.Settings.FieldFormatters
         DictionaryId = newId;
       }
     }
-    public override string FormatValue(string value, Action<string> logMsg, Action<string> logInfo, CancellationToken ct, SrcApplications source)
+    public override string FormatValue(string value, Action<string> logMsg = null, Action<string> logInfo = null, CancellationToken ct = default, SrcApplications source = SrcApplications.Validation)
     {
       if (string.IsNullOrWhiteSpace(value))
       {

@@ -75,7 +75,7 @@ namespace CEActValidation.Settings.FieldFormatters
     /// <param name="ct">Cancellation token</param>
     /// <param name="source">Source application</param>
     /// <returns>The formatted value</returns>
-    public override string FormatValue(string value, Action<string> logMsg, Action<string> logInfo, CancellationToken ct, SrcApplications source)
+    public override string FormatValue(string value, Action<string> logMsg = null, Action<string> logInfo = null, CancellationToken ct = default, SrcApplications source = SrcApplications.Validation)
     {
       // The loaded scripting assembly is found by the ProjectId text in its full name.
       var assembly = AppDomain.CurrentDomain.GetAssemblies().FirstOrDefault(p => p.FullName.Contains(ProjectId.ToString()));

@@ -35,7 +35,7 @@ namespace CEActValidation.Settings.FieldFormatters
 		/// Order matters: spaces, removed chars, kept chars, swaps, then the output pattern. A
 		/// blank or whitespace-only input always returns "".
 		/// </summary>
-		public override string FormatValue(string value, Action<string> logMsg, Action<string> logInfo, CancellationToken ct, SrcApplications source)
+		public override string FormatValue(string value, Action<string> logMsg = null, Action<string> logInfo = null, CancellationToken ct = default, SrcApplications source = SrcApplications.Validation)
 		{
 			if (string.IsNullOrWhiteSpace(value))
 				return "";

@@ -2,13 +2,10 @@ using System.Xml;
 using CEActExtraction.Settings;
 using CEActExtraction.Settings.ExtractionTypes;
 using CECommon;
-using CECommon.Imaging;
 using CECommon.Interfaces;
 using CECommon.Settings;
 using CECommon.Structures;
-using CECommon.Utilities;
 using CEScripting;
-using MarkupRange = CECommon.Imaging.MarkupRange;
 
 namespace CEActValidation.Settings.ValidationRules
 {
@@ -366,7 +363,7 @@ namespace CEActValidation.Settings.ValidationRules
                             // If multiple records, and this field is part of a search, we don't clear it out. then we set results to what we have
                             switch (this.MultiRecordHandling)
                             {
-                                case MultiRecordHandling.Invalidate:
+                                case MultiRecordHandling.RequireValidation:
                                 
                                     if (ruleField.IsReplace && !ruleField.IsSearch)
                                     {

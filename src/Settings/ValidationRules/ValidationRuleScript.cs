@@ -1,7 +1,5 @@
 using CECommon;
 using CECommon.Interfaces;
-using CECommon.Logger;
-using CECommon.Serialization;
 using CECommon.Settings;
 using CECommon.Structures;
 using CEScripting;
@@ -172,12 +170,12 @@ namespace CEActValidation.Settings.ValidationRules
                 // did set keep their own value.
                 if (alternative.IsValidationRuleValid == null)
                 {
-                    if (!validationResult.IsValid)
+                    if (!validationResult.IsValidAll)
                     {
                         alternative.IsValidationRuleValid = false;
-                        alternative.ErrDescription = validationResult.ErrorDescription;
+                        alternative.ErrDescription = validationResult.ErrDescription;
 
-                        result.ErrDescription = validationResult.ErrorDescription;
+                        result.ErrDescription = validationResult.ErrDescription;
                         result.IsValidAll = false;
                     }
                     else
@@ -191,7 +189,7 @@ namespace CEActValidation.Settings.ValidationRules
                 {
                     // Alternatives the script set explicitly still copy the script's error text
                     // into the overall result, even when they are valid.
-                    result.ErrDescription = validationResult.ErrorDescription;
+                    result.ErrDescription = validationResult.ErrDescription;
                     if (alternative.IsValidationRuleValid == false)
                         result.IsValidAll = false;
                     else

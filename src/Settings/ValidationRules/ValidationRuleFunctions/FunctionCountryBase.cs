@@ -1,6 +1,5 @@
+using CECommon;
 using CECommon.Interfaces;
-using CECommon.Logger;
-using CECommon.Serialization;
 using CECommon.Settings;
 using CECommon.Structures;
 using System;

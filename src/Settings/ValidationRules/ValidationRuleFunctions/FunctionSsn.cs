@@ -1,5 +1,4 @@
 using CECommon.Interfaces;
-using CECommon.Logger;
 using CECommon.Settings;
 using CECommon.Structures;
 using System;

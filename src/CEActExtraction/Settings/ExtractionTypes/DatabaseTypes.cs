@@ -1,0 +1,9 @@
+namespace CEActExtraction.Settings.ExtractionTypes
+{
+    public enum DatabaseTypes
+    {
+        None,
+        Local,
+        Remote
+    }
+}

@@ -1,0 +1,8 @@
+namespace CEActExtraction.Settings.ExtractionTypes
+{
+    public enum RelationalDbTypes
+    {
+        SqlServer,
+        PostgreSql
+    }
+}

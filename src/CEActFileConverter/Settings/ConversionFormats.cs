@@ -1,0 +1,8 @@
+namespace CEActFileConverter.Settings
+{
+    public enum ConversionFormats
+    {
+        Pdf,
+        Jpg
+    }
+}

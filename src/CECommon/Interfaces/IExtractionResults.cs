@@ -1,0 +1,13 @@
+using System;
+using System.Collections.Generic;
+using System.Xml;
+using CECommon.Settings;
+using CECommon.Structures;
+
+namespace CECommon.Interfaces
+{
+    public interface IExtractionResults
+    {
+        List<IExtractionResult> Results { get; }
+    }
+}

@@ -1,0 +1,16 @@
+using System;
+using System.Collections.Generic;
+using System.Xml;
+using CECommon.Settings;
+using CECommon.Structures;
+
+namespace CECommon.Interfaces
+{
+    /// <summary>
+    /// A settings object with a script document of its own
+    /// </summary>
+    public interface IScriptObject : ISettingsObject
+    {
+        string StoredScript { get; set; }
+    }
+}

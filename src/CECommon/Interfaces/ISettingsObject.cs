@@ -1,0 +1,24 @@
+using System;
+using System.Collections.Generic;
+using System.Xml;
+using CECommon.Settings;
+using CECommon.Structures;
+
+namespace CECommon.Interfaces
+{
+    /// <summary>
+    /// A settings object that saves itself to XML and loads from it
+    /// </summary>
+    public interface ISettingsObject
+    {
+        Guid Id { get; set; }
+        string Name { get; set; }
+        XmlElement SaveToXml(XmlDocument xml);
+        ISettingsObject LoadFromXml(XmlNode xnMain, bool optional);
+        List<ValidateResult> Validate();
+        void Migrate(ConfigMigration migration);
+        void StoreItems();
+        void UnStoreItems();
+        void UpdateFromStored(RulePasteLogic logic);
+    }
+}

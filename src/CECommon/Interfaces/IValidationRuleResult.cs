@@ -1,0 +1,14 @@
+using System;
+using System.Collections.Generic;
+using System.Xml;
+using CECommon.Settings;
+using CECommon.Structures;
+
+namespace CECommon.Interfaces
+{
+    public interface IValidationRuleResult
+    {
+        bool IsValidAll { get; }
+        string ErrDescription { get; }
+    }
+}

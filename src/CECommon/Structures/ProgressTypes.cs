@@ -1,0 +1,22 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using CECommon.Interfaces;
+
+namespace CECommon.Structures
+{
+    public enum ProgressTypes
+    {
+        Normal,
+        Message,
+        TextInformation,
+        Event,
+        Running,
+        Success,
+        Warning,
+        ValidationRule,
+        ProgressType_ProcessValidation_Description,
+        DEBUG,
+        INFO
+    }
+}

@@ -1,0 +1,16 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using CECommon.Interfaces;
+
+namespace CECommon.Structures
+{
+    public enum TrainingStates
+    {
+        Unknwon,
+        Manual,
+        Deferred,
+        Reinforce,
+        New
+    }
+}

@@ -1,10 +1,15 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using CEActRouting.Settings;
 
 namespace CEActExtraction.Settings.ExtractionTypes
 {
     /// <summary>
-    /// A database read from a delimited text file of the project
+    /// A database read from a delimited text file of the project. The first line holds the column
+    /// captions; the records' fields follow SelectedColumns, or the file's columns when none are selected.
     /// </summary>
     [Serializable]
     public class LocalDatabase : BaseDatabase
@@ -15,23 +20,78 @@ namespace CEActExtraction.Settings.ExtractionTypes
         /// The file, absolute or relative to the project
         /// </summary>
         public string ConnectionString { get; set; }
+
+        /// <summary>
+        /// The character between the columns of a line
+        /// </summary>
+        public char Delimiter { get; set; } = ';';
+
         public string RecordIdColumn { get; set; }
-        public int RecordIdColumnIndex => throw new NotImplementedException();
+
+        /// <summary>
+        /// The position of RecordIdColumn among the records' fields, -1 when it is not one of them
+        /// </summary>
+        public int RecordIdColumnIndex => Columns().FindIndex(p => p.Equals(RecordIdColumn, StringComparison.InvariantCultureIgnoreCase));
+
+        /// <summary>
+        /// The file's column captions, filled by LoadDatabasePreview
+        /// </summary>
         public List<string> DataListPreviewCaptions { get; set; } = new List<string>();
 
-        public override void LoadDataList()
+        List<string> Columns() => SelectedColumns.Any() ? SelectedColumns : DataListPreviewCaptions;
+
+        string[][] ReadLines()
         {
-            throw new NotImplementedException();
+            string path = ProjectsCollection.ParseRelativePath(ConnectionString, ProjectId);
+            return File.ReadAllLines(path, Encoding.Latin1)
+                .Where(p => !string.IsNullOrWhiteSpace(p))
+                .Select(p => p.Split(Delimiter).Select(q => q.Trim()).ToArray())
+                .ToArray();
         }
 
+        /// <summary>
+        /// Reads the column captions from the file's first line
+        /// </summary>
         public void LoadDatabasePreview(object filter)
         {
-            throw new NotImplementedException();
+            DataListPreviewCaptions = ReadLines().FirstOrDefault()?.ToList() ?? new List<string>();
         }
 
+        /// <summary>
+        /// Reads the records of the file
+        /// </summary>
+        public override void LoadDataList()
+        {
+            string[][] lines = ReadLines();
+            DataListPreviewCaptions = lines.FirstOrDefault()?.ToList() ?? new List<string>();
+            List<int> indexes = Columns().Select(c => DataListPreviewCaptions.FindIndex(p => p.Equals(c, StringComparison.InvariantCultureIgnoreCase))).ToList();
+            int recordIdIndex = DataListPreviewCaptions.FindIndex(p => p.Equals(RecordIdColumn, StringComparison.InvariantCultureIgnoreCase));
+            DataList = lines.Skip(1).Select(line => new LocalDbData
+            {
+                RecordId = recordIdIndex >= 0 && recordIdIndex < line.Length ? line[recordIdIndex] : null,
+                Fields = indexes.Select(i => i >= 0 && i < line.Length ? line[i] : "")
+                    .Select(v => new LocalDbDataField { Key = v, SearchValue = v, ResultValue = v }).ToList()
+            }).ToList();
+        }
+
+        /// <summary>
+        /// The records whose columns hold the values, each compared ignoring case; a value ending in
+        /// '*' matches the values that start with it
+        /// </summary>
         public List<LocalDbData> GetRecordsByQuery(Dictionary<string, string> columnValues)
         {
-            throw new NotImplementedException();
+            if (DataList == null)
+                LoadDataList();
+            List<string> columns = Columns();
+            var criteria = columnValues.Select(p => (Index: columns.FindIndex(c => c.Equals(p.Key, StringComparison.InvariantCultureIgnoreCase)), Value: p.Value.Trim())).ToList();
+            return DataList.Where(record => criteria.All(c => c.Index >= 0 && Matches(record.Fields[c.Index].SearchValue, c.Value))).ToList();
+        }
+
+        static bool Matches(string value, string search)
+        {
+            if (search.EndsWith("*"))
+                return value.StartsWith(search.TrimEnd('*'), StringComparison.InvariantCultureIgnoreCase);
+            return value.Equals(search, StringComparison.InvariantCultureIgnoreCase);
         }
     }
 }

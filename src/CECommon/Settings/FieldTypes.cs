@@ -5,7 +5,6 @@ namespace CECommon.Settings
     /// </summary>
     public enum FieldTypes
     {
-        Text,
         SingleFile,
         MultipleFiles
     }

@@ -342,12 +342,12 @@ namespace CEActValidation.Settings.ValidationRules
                         {
                             if (ruleField.IsReplace)
                             {
-                                alternative.Value = searchResults.First().Fields[index].Key;
-                            
                                 if (alternative.Value != null && !alternative.Value.Equals(searchResults.First().Fields[index].Key, StringComparison.InvariantCultureIgnoreCase))
                                 {
                                     alternative.Line = null;
                                 }
+
+                                alternative.Value = searchResults.First().Fields[index].Key;
 
                                 alternative.RecordIndex = searchResults.First().RecordId;
                                 alternative.RecordDatabaseId = DatabaseId;
@@ -586,7 +586,7 @@ namespace CEActValidation.Settings.ValidationRules
                             query += " AND";
                         }
 
-                        if (db.DbType != RelationalDbTypes.SqlServer)
+                        if (db.DbType == RelationalDbTypes.SqlServer)
                         {
                             if (ruleField.IgnoreLeadingZeros)
                             {
@@ -599,7 +599,7 @@ namespace CEActValidation.Settings.ValidationRules
                         }
                         
 
-                        if (db.DbType == RelationalDbTypes.SqlServer)
+                        if (db.DbType != RelationalDbTypes.SqlServer)
                         {
                             if (ruleField.IgnoreLeadingZeros)
                             {

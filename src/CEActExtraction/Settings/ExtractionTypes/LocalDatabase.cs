@@ -29,9 +29,17 @@ namespace CEActExtraction.Settings.ExtractionTypes
         public string RecordIdColumn { get; set; }
 
         /// <summary>
-        /// The position of RecordIdColumn among the records' fields, -1 when it is not one of them
+        /// The position of RecordIdColumn among the records' fields; a record id column that is not
+        /// one of the columns is kept after them
         /// </summary>
-        public int RecordIdColumnIndex => Columns().FindIndex(p => p.Equals(RecordIdColumn, StringComparison.InvariantCultureIgnoreCase));
+        public int RecordIdColumnIndex
+        {
+            get
+            {
+                int index = Columns().FindIndex(p => p.Equals(RecordIdColumn, StringComparison.InvariantCultureIgnoreCase));
+                return index >= 0 ? index : Columns().Count;
+            }
+        }
 
         /// <summary>
         /// The file's column captions, filled by LoadDatabasePreview
@@ -66,6 +74,8 @@ namespace CEActExtraction.Settings.ExtractionTypes
             DataListPreviewCaptions = lines.FirstOrDefault()?.ToList() ?? new List<string>();
             List<int> indexes = Columns().Select(c => DataListPreviewCaptions.FindIndex(p => p.Equals(c, StringComparison.InvariantCultureIgnoreCase))).ToList();
             int recordIdIndex = DataListPreviewCaptions.FindIndex(p => p.Equals(RecordIdColumn, StringComparison.InvariantCultureIgnoreCase));
+            if (!string.IsNullOrWhiteSpace(RecordIdColumn) && RecordIdColumnIndex == indexes.Count)
+                indexes.Add(recordIdIndex);
             DataList = lines.Skip(1).Select(line => new LocalDbData
             {
                 RecordId = recordIdIndex >= 0 && recordIdIndex < line.Length ? line[recordIdIndex] : null,

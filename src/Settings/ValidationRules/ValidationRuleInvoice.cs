@@ -1067,14 +1067,14 @@ namespace CEActValidation.Settings.ValidationRules
                     amount * taxRates[i] / 100 <= taxAmount + Tolerance)
                 {
                     // When the matched rate differs from the extracted one, the rate field is
-                    // replaced by a single alternative holding the matched rate, written with a
-                    // dot as separator.
+                    // replaced by a single alternative holding the matched rate, written with two
+                    // decimals and a dot as separator.
                     if (taxRate != taxRates[i])
                     {
                         resTaxRate.Alternatives.Clear();
                         resTaxRate.Alternatives.Add(new Alternative
                         {
-                            Value = taxRates[i].ToString().Replace(",", ".")
+                            Value = taxRates[i].ToString("0.00").Replace(",", ".")
                         });
                     }
 
@@ -1084,7 +1084,7 @@ namespace CEActValidation.Settings.ValidationRules
 
             // Without a match, the actual rate is stored for review. For example, tax 12.34 on an
             // amount of 100.00 gives 12.34.
-            resTaxRate.Value = Math.Round(taxAmount / amount * 100, 2).ToString().Replace(",", ".");
+            resTaxRate.Value = Math.Round(taxAmount / amount * 100, 2).ToString("0.00").Replace(",", ".");
 
             return AllowInvalidTaxRates;
         }

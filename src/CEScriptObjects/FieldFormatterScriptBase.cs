@@ -14,6 +14,9 @@ namespace CEScriptObjects
         public CancellationToken CancellationToken { get; set; }
         public SrcApplications SourceApplication { get; set; }
 
+        /// <summary>
+        /// Formats the value; a result that is not valid fails the formatting with its ErrorDescription
+        /// </summary>
         public abstract FieldFormatterResult FormatField(string value);
     }
 }

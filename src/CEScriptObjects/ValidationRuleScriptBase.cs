@@ -16,6 +16,9 @@ namespace CEScriptObjects
         public SrcApplications SourceApplication { get; set; }
         public SCProcess Batch { get; set; }
 
+        /// <summary>
+        /// Checks the field; document is null for a batch field
+        /// </summary>
         public abstract ValidationRuleResult Validate(SCDocument document, SCExtractionResult field);
     }
 }

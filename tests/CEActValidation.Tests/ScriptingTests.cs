@@ -1,0 +1,238 @@
+using CEActValidation.Settings;
+using CEActValidation.Settings.FieldFormatters;
+using CEActValidation.Settings.ValidationRules;
+using CECommon;
+using CECommon.Interfaces;
+using CECommon.Structures;
+using CEScripting;
+using CEScriptObjects;
+
+namespace CEActValidation.Tests;
+
+/// <summary>
+/// Script rules, script formatters and the profile script, each test with its own scripts folder
+/// and project id
+/// </summary>
+public class ScriptingTests : IDisposable
+{
+    const string RuleClass = """
+        using CEActValidation.Settings;
+        using CEScriptObjects;
+
+        public class StartsWithPo : ValidationRuleScriptBase
+        {
+            public override ValidationRuleResult Validate(SCDocument document, SCExtractionResult field)
+            {
+                LogMsg("checking " + field.Name);
+                if (field.Value.StartsWith("PO-"))
+                    return new ValidationRuleResult(true);
+                return new ValidationRuleResult(false, "Order number must start with PO-");
+            }
+        }
+        """;
+
+    const string ProfileClass = """
+        using CECommon.Structures;
+        using CEScriptObjects;
+
+        public class OrderProfile : ValidationScriptBase
+        {
+            public override void Batch_Loaded(SCProcess batch) => LogMsg("loaded " + batch.Documents.Count);
+            public override void Document_Loaded(SCDocument document)
+            {
+                document.Fields[0].Value = document.Fields[0].Value.Trim();
+                LogMsg("document " + document.DocumentTypeName);
+            }
+            public override bool Document_Validated(SCDocument document)
+            {
+                LogMsg("validated " + document.Fields[0].Name + "=" + document.Fields[0].Value);
+                return false;
+            }
+            public override void Batch_Closed(SCProcess batch, ActivityStates state) => LogMsg("closed " + state);
+        }
+        """;
+
+    readonly string folder = Path.Combine(Path.GetTempPath(), "scripts-" + Guid.NewGuid());
+    readonly Guid projectId = Guid.NewGuid();
+    readonly ExecutingAssembly executingAssembly = Global.ExecutingAssembly;
+    readonly bool designerModeAdvanced = Global.IsDesignerModeAdvanced;
+    readonly ListProgress progress = new ListProgress();
+
+    public ScriptingTests()
+    {
+        Scripting.Initialize(folder, projectId);
+    }
+
+    public void Dispose()
+    {
+        Global.ExecutingAssembly = executingAssembly;
+        Global.IsDesignerModeAdvanced = designerModeAdvanced;
+        Scripting.Initialize(null, Guid.Empty);
+        if (Directory.Exists(folder))
+            Directory.Delete(folder, true);
+    }
+
+    [Fact]
+    public async Task ScriptRuleMarksValueInvalidWithItsOwnText()
+    {
+        Write(ValidationRuleScript.FolderName, "StartsWithPo", RuleClass);
+        Global.ExecutingAssembly = ExecutingAssembly.Process;
+        Assert.NotNull(await Scripting.GetCompilationAssembly());
+        var rule = new ValidationRuleScript { ProjectId = projectId, Name = "StartsWithPo" };
+        var field = Field("OrderNo", "12345");
+
+        var result = rule.Execute(null, field, 1, progress, default, SrcApplications.Validation, null);
+
+        Assert.False(result.IsValidAll);
+        Assert.Equal("Order number must start with PO-", result.ErrDescription);
+        Assert.False(field.IsValidationValid);
+        Assert.Equal("Order number must start with PO-", field.ErrDescription);
+        Assert.Contains(progress.Messages, p => p.Message == "checking OrderNo" && p.ProgressType == ProgressTypes.Normal);
+    }
+
+    [Fact]
+    public void ScriptFormatterRewritesValueCompiledOnDemand()
+    {
+        Write(FieldFormatterScript.FolderName, "UpperCase", """
+            using CEScriptObjects;
+
+            public class UpperCase : FieldFormatterScriptBase
+            {
+                public override FieldFormatterResult FormatField(string value)
+                {
+                    if (value == "")
+                        return new FieldFormatterResult { IsValid = false, ErrorDescription = "Value is empty" };
+                    return new FieldFormatterResult { IsValid = true, FormattedValue = value.ToUpperInvariant() };
+                }
+            }
+            """);
+        Global.ExecutingAssembly = ExecutingAssembly.Instance;
+        // Naming it in the editor keeps the class already written
+        var formatter = new FieldFormatterScript { ProjectId = projectId, Name = "UpperCase" };
+        var field = Field("Code", "ab-1", "");
+
+        Assert.Equal("AB-1", formatter.Execute(null, field, 1, progress, default, SrcApplications.Validation));
+        Assert.Equal("AB-1", field.Value);
+        Assert.False(field.Alternatives[1].IsValidationRuleValid);
+        Assert.Equal("Formatter 'UpperCase' failed: Value is empty", field.Alternatives[1].ErrDescription);
+    }
+
+    [Fact]
+    public async Task ProfileScriptEventsFireInValidatorExecute()
+    {
+        Write(ValidationSettings.FolderName, "OrderProfile", ProfileClass);
+        Global.ExecutingAssembly = ExecutingAssembly.Process;
+        Assert.NotNull(await Scripting.GetCompilationAssembly());
+
+        var docProcess = RunValidator("OrderProfile", " PO-1 ");
+
+        Assert.Equal(["loaded 1", "document Invoice", "validated OrderNo=PO-1", "closed ValidationAwaitingManual"],
+            progress.Messages.Where(p => p.ProgressType == ProgressTypes.Success).Select(p => p.Message));
+        Assert.Equal(ActivityStates.ValidationAwaitingManual, docProcess.Process.ActivityState);
+        Assert.True(docProcess.Documents[0].ExtractionResults.Results[0].IsValidationValid);
+    }
+
+    [Fact]
+    public async Task ProfileWithoutScriptClassOnlyWarns()
+    {
+        Global.ExecutingAssembly = ExecutingAssembly.Process;
+        Assert.NotNull(await Scripting.GetCompilationAssembly());
+
+        var docProcess = RunValidator("OrderProfile", "PO-1");
+
+        Assert.Contains(progress.Messages, p => p.ProgressType == ProgressTypes.Warning && p.Message == "Validation activity script OrderProfile has no corresponding class in scripting solution");
+        Assert.Equal(ActivityStates.ValidationAwaitingManual, docProcess.Process.ActivityState);
+    }
+
+    [Theory]
+    [InlineData(true, "Script contains compilation errors and cannot be executed")]
+    [InlineData(false, "Scripting assembly was not loaded")]
+    public async Task ScriptThatDoesNotCompileStopsRun(bool advanced, string message)
+    {
+        Write(ValidationSettings.FolderName, "OrderProfile", ProfileClass.Replace("return false;", "return 0;"));
+        Global.ExecutingAssembly = ExecutingAssembly.Designer;
+        Global.IsDesignerModeAdvanced = advanced;
+
+        var ex = Assert.Throws<Exception>(() => RunValidator("OrderProfile", "PO-1"));
+
+        Assert.Equal(message, ex.Message);
+        Assert.Contains((await Scripting.BuildInMemoryAsync()).Errors, p => p.Contains("OrderProfile.cs") && p.Contains("CS0029"));
+    }
+
+    [Theory]
+    [InlineData(ValidationSettings.FolderName, ValidationSettings.DefaultName, typeof(ValidationScriptBase))]
+    [InlineData(ValidationRuleScript.FolderName, ValidationRuleScript.DefaultName, typeof(ValidationRuleScriptBase))]
+    [InlineData(FieldFormatterScript.FolderName, FieldFormatterScript.DefaultName, typeof(FieldFormatterScriptBase))]
+    public async Task DefaultDocumentCompilesUnderItsNewName(string folderName, string defaultName, Type baseType)
+    {
+        Scripting.AddDocumentDefault("First", folderName, defaultName);
+        Scripting.UpdateDocumentName("First", "Second");
+
+        var type = (await Scripting.GetCompilationAssembly()).ExportedTypes.Single();
+        Assert.Equal("Second", type.Name);
+        Assert.True(type.IsSubclassOf(baseType));
+        Assert.True(Scripting.ClassNameExists("second"));
+        Assert.False(Scripting.ClassNameExists("First"));
+    }
+
+    [Fact]
+    public async Task PastedScriptRuleIsAddedAsCopyOrFailsAsNew()
+    {
+        Write(ValidationRuleScript.FolderName, "StartsWithPo", RuleClass);
+        Global.ExecutingAssembly = ExecutingAssembly.Process;
+        var rule = new ValidationRuleScript { ProjectId = projectId, Name = "StartsWithPo" };
+        rule.StoreItems();
+
+        rule.UpdateFromStored(RulePasteLogic.AppendNo);
+        Assert.Throws<InvalidOperationException>(() => rule.UpdateFromStored(RulePasteLogic.NewName));
+
+        Assert.Equal(["StartsWithPo", "StartsWithPo1"], (await Scripting.GetCompilationAssembly()).ExportedTypes.Select(p => p.Name).Order());
+    }
+
+    /// <summary>
+    /// Runs the validator on a batch of one Invoice document whose OrderNo a simple rule checks for
+    /// spaces
+    /// </summary>
+    DocumentProcess RunValidator(string profileName, string orderNo)
+    {
+        var rule = new ValidationRuleSimple { Name = "NoSpaces", CheckUnallowedChars = true, UnallowedChars = " " };
+        ValidationRulesCollection.SimpleValidationRules.Add(rule);
+        try
+        {
+            var settings = new ValidationSettings { Name = profileName, ProjectId = projectId };
+            settings.DocumentValFields.Add(new ValidationField { Name = "OrderNo", IsVisible = true, ValidationRuleId = rule.Id });
+            var field = Field("OrderNo", orderNo);
+            field.IsValidationConfirmedInitial = true;
+            var doc = new WorkflowDocument { Media = { new Medium { FileName = "order.pdf" } }, DocumentTypes = { new DocumentType { Name = "Invoice" } } };
+            doc.ExtractionResults.Results.Add(field);
+            var docProcess = new DocumentProcess { ProcessId = 1, Documents = { doc } };
+
+            Assert.True(new Validator(progress, 1, default).Execute(docProcess, settings, null));
+            return docProcess;
+        }
+        finally
+        {
+            ValidationRulesCollection.SimpleValidationRules.Remove(rule);
+        }
+    }
+
+    void Write(string folderName, string name, string text)
+    {
+        Directory.CreateDirectory(Path.Combine(folder, folderName));
+        File.WriteAllText(Path.Combine(folder, folderName, name + ".cs"), text);
+    }
+
+    static ExtractionResult Field(string name, params string[] values)
+    {
+        var field = new ExtractionResult { ExtractionField = new ExtractionField { Name = name } };
+        field.Alternatives.AddRange(values.Select(p => new Alternative { Value = p }));
+        return field;
+    }
+
+    class ListProgress : IProgress<ProgressMessage>
+    {
+        public List<ProgressMessage> Messages { get; } = new List<ProgressMessage>();
+
+        public void Report(ProgressMessage value) => Messages.Add(value);
+    }
+}

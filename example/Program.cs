@@ -10,6 +10,7 @@ using CEActValidation.Settings;
 using CECommon;
 using CECommon.Interfaces;
 using CECommon.Structures;
+using CEScripting;
 
 string sample = Path.Combine(AppContext.BaseDirectory, "sample");
 string projectFile = Path.GetFullPath(args.Length > 0 ? args[0] : Path.Combine(sample, "project.xml"));
@@ -43,6 +44,8 @@ foreach (XmlElement xn in root.SelectNodes("Databases/*")!)
     db.ProjectId = projectId;
     DatabasesCollection.AllItems.Add(db);
 }
+foreach (XmlElement xn in root.SelectNodes("Locators/AmountLocator")!)
+    LocatorsCollection.AllItems.Add(new AmountLocator { Id = SettingsLoader.LoadGuid(xn, "Id", false), Name = SettingsLoader.LoadString(xn, "Name", false) });
 ValidationRulesCollection.LoadFromXml(root, false, projectId, true);
 FieldFormattersCollection.LoadFromXml(root, false, projectId, true);
 var profiles = new List<ValidationSettings>();
@@ -53,6 +56,14 @@ foreach (XmlNode xn in root.SelectNodes("ValidationProfiles/*")!)
 }
 ValidationProfileMapping.GetValidationSettings += id => profiles.First(p => p.Id == id);
 ValidationSettings settings = profiles.First(p => p.Name == root.GetAttribute("Profile"));
+
+// The project's scripts are compiled and loaded, so the activity finds them.
+Scripting.Initialize(Path.Combine(Path.GetDirectoryName(projectFile)!, "Scripts"), projectId);
+if (await Scripting.GetCompilationAssembly() == null)
+{
+    (await Scripting.BuildInMemoryAsync()).Errors.ForEach(Console.WriteLine);
+    return 1;
+}
 
 // The batch: each PDF is a document; a ".fields" file beside it holds its document type and the
 // values recognition found (Name=Value); batch.fields holds the batch fields.
@@ -92,6 +103,7 @@ if (File.Exists(export))
     foreach (var page in batch.AllDocumentsAllLevels.SelectMany(p => p.Media).SelectMany(p => p.ValidationPages))
         Console.WriteLine($"  page image {page.FileName} (thumbnail {page.Thumbnail})");
 }
+return 0;
 
 static ExtractionResults ReadFields(string file, out string documentType)
 {

@@ -426,7 +426,7 @@ namespace CEActValidation.Settings.ValidationRules
             // Blank alternatives are skipped; a blank entry comes only from allowEmpty.
             foreach (var item in f.Alternatives.Where(p=>!string.IsNullOrWhiteSpace(p.Value)))
             {
-                ValuesList.Add(new ValidationListItem(item.DisplayValue, item.Value));
+                ValuesList.Add(new ValidationListItem(item.DisplayValue ?? item.Value, item.Value));
             }
 
             if (allowEmpty)

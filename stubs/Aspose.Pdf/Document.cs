@@ -10,8 +10,8 @@ namespace Aspose.Pdf
     /// </summary>
     public class Document : IDisposable
     {
-        byte[]? bytes;
-        PdfDocument? importCopy;
+        byte[] bytes;
+        PdfDocument importCopy;
 
         public Document()
         {

@@ -25,9 +25,9 @@ public class ExportTests : IDisposable
     readonly string folder = Directory.CreateTempSubdirectory("ceact-export-").FullName;
     readonly ExecutingAssembly oldAssembly = Global.ExecutingAssembly;
     readonly Guid projectId = Guid.NewGuid();
-    AssemblyLoadContext? scripts;
-    ValidationRuleRegex? rule;
-    LocalDatabase? database;
+    AssemblyLoadContext scripts;
+    ValidationRuleRegex rule;
+    LocalDatabase database;
 
     public void Dispose()
     {
@@ -141,7 +141,7 @@ public class ExportTests : IDisposable
         // OCR results written aside.
         Assert.Null(medium.OcrResults);
         Assert.Equal(work, Path.GetDirectoryName(medium.OcrResultsExportFile));
-        Assert.Equal("ABC", JArray.Parse(File.ReadAllText(medium.OcrResultsExportFile))[0]["Text"]!.ToString());
+        Assert.Equal("ABC", JArray.Parse(File.ReadAllText(medium.OcrResultsExportFile))[0]["Text"].ToString());
 
         // Translation sets from the resource database's language columns.
         Assert.Equal(new[] { "EN", "FR" }, batch.Translations.Keys);
@@ -150,7 +150,7 @@ public class ExportTests : IDisposable
 
         // The process file reads back, each document written once.
         Assert.Single(JObject.Parse(File.ReadAllText(json)).Descendants().OfType<JProperty>(), p => p.Name == "StoredName");
-        var read = JsonConvert.DeserializeObject<DocumentProcess>(File.ReadAllText(json), new JsonSerializerSettings { TypeNameHandling = TypeNameHandling.Auto })!;
+        var read = JsonConvert.DeserializeObject<DocumentProcess>(File.ReadAllText(json), new JsonSerializerSettings { TypeNameHandling = TypeNameHandling.Auto });
         Assert.Equal(42, read.StoredProcessId);
         Assert.Equal("Oui", read.Translations["FR"].Values["Yes"]);
         Medium readMedium = read.Documents.Single().Media.Single();
@@ -173,7 +173,7 @@ public class ExportTests : IDisposable
         List<ValidationPage> pages = new Validator(new ListProgress(), 7, CancellationToken.None).ConvertPdfToJpg(ValidationExportQuality.Low, files.Single(), Path.Combine(folder, "notes_"));
         Assert.True(pages.Count > 1);
         using (var page = new MagickImage(pages[0].FileName))
-            Assert.True(page.Statistics().GetChannel(PixelChannel.Red)!.Minimum < 100);
+            Assert.True(page.Statistics().GetChannel(PixelChannel.Red).Minimum < 100);
 
         (List<string> asIs, bool convertedPdf) = converter.ConvertFile(files[0], settings, new WorkflowDocument());
         Assert.Equal(files, asIs);

@@ -108,7 +108,7 @@ public class PageImageTests : IDisposable
         }
         using (var second = new MagickImage(pages[1].FileName))
         {
-            Assert.True(second.Statistics().GetChannel(PixelChannel.Red)!.Mean < 0.1 * Quantum.Max);
+            Assert.True(second.Statistics().GetChannel(PixelChannel.Red).Mean < 0.1 * Quantum.Max);
         }
     }
 

@@ -117,7 +117,8 @@ static ExtractionResults ReadFields(string file, out string documentType)
             documentType = value;
             continue;
         }
-        var result = new ExtractionResult { ExtractionField = new ExtractionField { Name = name } };
+        // Recognition marks the fields it located; a blank one stays unknown.
+        var result = new ExtractionResult { ExtractionField = new ExtractionField { Name = name }, TrainingState = value == "" ? TrainingStates.Unknwon : TrainingStates.New };
         result.Alternatives.Add(new Alternative { Value = value, DisplayValue = value });
         results.Results.Add(result);
     }

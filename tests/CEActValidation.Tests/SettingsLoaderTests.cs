@@ -1,6 +1,9 @@
 namespace CEActValidation.Tests;
 
-public class BuildTests
+/// <summary>
+/// The settings reads every LoadFromXml rests on
+/// </summary>
+public class SettingsLoaderTests
 {
     [Fact]
     public void SettingsLoaderReadsChildByName()
@@ -10,5 +13,7 @@ public class BuildTests
         Assert.Equal("x", CECommon.SettingsLoader.LoadString(xml.DocumentElement, "A", false));
         Assert.Equal("", CECommon.SettingsLoader.LoadString(xml.DocumentElement, "C", true));
         Assert.Throws<Exception>(() => CECommon.SettingsLoader.LoadInteger(xml.DocumentElement, "C", false));
+        // A missing node counts as a missing element.
+        Assert.Equal(Guid.Empty, CECommon.SettingsLoader.LoadGuid(null, "A", true));
     }
 }

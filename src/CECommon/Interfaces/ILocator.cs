@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Xml;
-using CECommon.Settings;
 using CECommon.Structures;
 
 using System.Threading;

@@ -1,8 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Xml;
-using CECommon.Settings;
-using CECommon.Structures;
 
 namespace CECommon.Interfaces
 {

@@ -1,4 +1,5 @@
 using CEActValidation.Settings;
+using CEActValidation.Settings.FieldFormatters;
 using CEActValidation.Settings.ValidationRules;
 using CECommon;
 using CECommon.Interfaces;
@@ -102,6 +103,57 @@ public class ExecuteTests : IDisposable
         var ex = Assert.Throws<Exception>(() => new Validator(new Progress<ProgressMessage>(), 1, CancellationToken.None).Execute(batch, MultiProfile(), new Populator()));
 
         Assert.Equal(message, ex.Message);
+    }
+
+    [Fact]
+    public void AFormatterThatFailsLeavesItsFieldForManualValidation()
+    {
+        var broken = new FieldFormatterSimple { Name = "Broken", OutputFormat = "ABC" };
+        FieldFormattersCollection.SimpleFieldFormatters.Add(broken);
+        try
+        {
+            var single = Profile("Single", new ValidationField { Name = "Number", FormatterId = broken.Id });
+            var batch = new DocumentProcess { Documents = { Document("Order", "order.pdf", 1, Field("Number", "12")) } };
+
+            var ex = Assert.Throws<Exception>(() => new Validator(new Progress<ProgressMessage>(), 1, CancellationToken.None).Execute(batch, single, new Populator()));
+
+            Assert.StartsWith("Validation contains invalid fields:" + Environment.NewLine + " Number : Formatter 'Broken' failed: ", ex.Message);
+        }
+        finally
+        {
+            FieldFormattersCollection.SimpleFieldFormatters.Remove(broken);
+        }
+    }
+
+    [Fact]
+    public void PartialReleaseWaitsForManualValidationOfTheInvalidDocumentsOnly()
+    {
+        var main = MultiProfile();
+        main.InvalidValidationAction = InvalidValidationActions.SendToValidationModule;
+        main.PartialRelease = true;
+        main.AllowUnmappedDocuments = true;
+        profiles.SelectMany(p => p.DocumentValFields).ToList().ForEach(p => p.IsVisible = true);
+        var valid = Document("Order", "valid.pdf", 1, Field("Number", "12"));
+        var invalid = Document("Order", "invalid.pdf", 1, Field("Number", "ABC"));
+        var memo = Document("Memo", "memo.pdf", 1);
+        var batch = new DocumentProcess { Documents = { valid, invalid, memo } };
+        // Values confirmed at the start need no new confirmation, so only an invalid value holds
+        // a document back.
+        batch.AllDocumentsAllLevels.SelectMany(p => p.ExtractionResults.Results).ToList().ForEach(p => p.IsValidationConfirmedInitial = true);
+        var progress = new List<string>();
+
+        new Validator(new Progress(progress), 1, CancellationToken.None).Execute(batch, main, new Populator());
+
+        Assert.True(valid.IsPartialValidationValid);
+        Assert.False(invalid.IsPartialValidationValid);
+        Assert.Null(memo.IsPartialValidationValid);
+        Assert.Equal(ActivityStates.ValidationAwaitingManual, batch.Process.ActivityState);
+        Assert.Contains("Partial release initiated", progress);
+    }
+
+    class Progress(List<string> messages) : IProgress<ProgressMessage>
+    {
+        public void Report(ProgressMessage value) => messages.Add(value.Message);
     }
 
     class Populator : IFieldPopulator

@@ -273,4 +273,34 @@ public class SettingsTests : IDisposable
             ((ValidationFormLookupBaseDatabase)dbButton.LookupTypeObject).DatabaseId, profile.ResourceDatabaseId
         });
     }
+
+    [Fact]
+    public void ProfileSavedAndLoadedGivesBackTheSameSettings()
+    {
+        var profile = new ValidationSettings { Name = "Orders", ProjectId = Guid.NewGuid(), ProfileTag = "{Batch}", PartialRelease = true, ExportQuality = ValidationExportQuality.Low };
+        profile.DocumentValFields.Add(new ValidationField { Name = "Number", IsRequired = true, IsRemoveZone = true, ValidationRuleId = Guid.NewGuid(), FormatterId = Guid.NewGuid() });
+        profile.DocumentValFields.Add(new ValidationField { Name = "Country" });
+        profile.DocumentValFields.Add(new ValidationField { Name = "Line" });
+        profile.BatchValFields.Add(new ValidationField { Name = "Batch", FieldType = FieldTypes.MultipleFiles });
+        profile.ProfileMappings.Add(new ValidationProfileMapping { DocumentType = "Order", ProfileId = Guid.NewGuid() });
+        profile.ActionButtons.Add(new ValidationActionButton { Name = "Reject", Text = "Reject" });
+        var lookup = new ValidationFormLookupButton { Name = "Find", Text = "Find", LookupType = ValidationFormLookupTypes.LocalDatabase };
+        ((ValidationFormLookupBaseDatabase)lookup.LookupTypeObject).DatabaseId = Guid.NewGuid();
+        var table = new ValidationFormTable { Name = "Lines", DisplayName = "Lines", AllowEmptyTable = true };
+        table.Fields.Add(new ValidationFormTableTextbox { Name = "Line", Width = 80 });
+        var expander = new ValidationFormExpander { Name = "More", Items = new List<ValidationFormBaseItem> { new ValidationFormCombobox { Name = "Country", ContentType = ComboboxContentTypes.ValdationRule }, table } };
+        var tab = new ValidationFormTab { Name = "Main", Items = new List<ValidationFormBaseItem> { new ValidationFormTextBox { Name = "Number", Height = 40 }, expander, lookup } };
+        profile.DocumentTemplate = new ValidationFormTemplate { Tabs = { tab } };
+        profile.BatchTemplate = new ValidationFormTemplate { Tabs = { new ValidationFormTab { Name = "Batch", Items = new List<ValidationFormBaseItem> { new ValidationFormTextBox { Name = "Batch" } } } } };
+
+        var xml = new XmlDocument();
+        string saved = profile.SaveToXml(xml).OuterXml;
+        var loaded = (ValidationSettings)new ValidationSettings().LoadFromXml(profile.SaveToXml(xml), false);
+
+        Assert.Equal(saved, loaded.SaveToXml(xml).OuterXml);
+        Assert.Equal(new[] { "Number", "More", "Find" }, loaded.DocumentTemplate.Tabs[0].Items.Select(p => p.Name));
+        Assert.Equal("Line", loaded.DocumentTemplate.GetFieldTable("Line").Fields[0].Name);
+        Assert.True(loaded.DocumentValFields.All(p => p.IsVisible) && loaded.BatchValFields[0].IsVisible);
+        Assert.True(loaded.HasDatabaseId(((ValidationFormLookupBaseDatabase)lookup.LookupTypeObject).DatabaseId));
+    }
 }

@@ -9,7 +9,7 @@ namespace CEActExtraction.Settings.ExtractionTypes
 {
     /// <summary>
     /// A database read from a delimited text file of the project. The first line holds the column
-    /// captions; the records' fields follow SelectedColumns, or the file's columns when none are selected.
+    /// captions.
     /// </summary>
     [Serializable]
     public class LocalDatabase : BaseDatabase
@@ -26,27 +26,12 @@ namespace CEActExtraction.Settings.ExtractionTypes
         /// </summary>
         public char Delimiter { get; set; } = ';';
 
-        public string RecordIdColumn { get; set; }
-
-        /// <summary>
-        /// The position of RecordIdColumn among the records' fields; a record id column that is not
-        /// one of the columns is kept after them
-        /// </summary>
-        public int RecordIdColumnIndex
-        {
-            get
-            {
-                int index = Columns().FindIndex(p => p.Equals(RecordIdColumn, StringComparison.InvariantCultureIgnoreCase));
-                return index >= 0 ? index : Columns().Count;
-            }
-        }
-
         /// <summary>
         /// The file's column captions, filled by LoadDatabasePreview
         /// </summary>
         public List<string> DataListPreviewCaptions { get; set; } = new List<string>();
 
-        List<string> Columns() => SelectedColumns.Any() ? SelectedColumns : DataListPreviewCaptions;
+        protected override List<string> SourceColumns => DataListPreviewCaptions;
 
         string[][] ReadLines()
         {
@@ -72,16 +57,7 @@ namespace CEActExtraction.Settings.ExtractionTypes
         {
             string[][] lines = ReadLines();
             DataListPreviewCaptions = lines.FirstOrDefault()?.ToList() ?? new List<string>();
-            List<int> indexes = Columns().Select(c => DataListPreviewCaptions.FindIndex(p => p.Equals(c, StringComparison.InvariantCultureIgnoreCase))).ToList();
-            int recordIdIndex = DataListPreviewCaptions.FindIndex(p => p.Equals(RecordIdColumn, StringComparison.InvariantCultureIgnoreCase));
-            if (!string.IsNullOrWhiteSpace(RecordIdColumn) && RecordIdColumnIndex == indexes.Count)
-                indexes.Add(recordIdIndex);
-            DataList = lines.Skip(1).Select(line => new LocalDbData
-            {
-                RecordId = recordIdIndex >= 0 && recordIdIndex < line.Length ? line[recordIdIndex] : null,
-                Fields = indexes.Select(i => i >= 0 && i < line.Length ? line[i] : "")
-                    .Select(v => new LocalDbDataField { Key = v, SearchValue = v, ResultValue = v }).ToList()
-            }).ToList();
+            DataList = Records(lines.Skip(1));
         }
 
         /// <summary>

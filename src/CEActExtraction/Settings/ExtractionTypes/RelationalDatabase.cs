@@ -11,8 +11,7 @@ using NpgsqlTypes;
 namespace CEActExtraction.Settings.ExtractionTypes
 {
     /// <summary>
-    /// A database table on a database server (SQL Server or PostgreSQL). The records' fields follow
-    /// SelectedColumns, or the result's columns when none are selected.
+    /// A database table on a database server (SQL Server or PostgreSQL).
     /// </summary>
     [Serializable]
     public class RelationalDatabase : BaseDatabase
@@ -34,27 +33,13 @@ namespace CEActExtraction.Settings.ExtractionTypes
         /// </summary>
         public string Prefix { get; set; }
         public string Table { get; set; }
-        public string RecordIdColumn { get; set; }
-
-        /// <summary>
-        /// The position of RecordIdColumn among the records' fields; a record id column that is not
-        /// one of the columns is kept after them
-        /// </summary>
-        public int RecordIdColumnIndex
-        {
-            get
-            {
-                int index = Columns().FindIndex(p => p.Equals(RecordIdColumn, StringComparison.InvariantCultureIgnoreCase));
-                return index >= 0 ? index : Columns().Count;
-            }
-        }
 
         /// <summary>
         /// The columns of the last result read
         /// </summary>
         List<string> resultColumns = new List<string>();
 
-        List<string> Columns() => SelectedColumns.Any() ? SelectedColumns : resultColumns;
+        protected override List<string> SourceColumns => resultColumns;
 
         DbConnection OpenConnection()
         {
@@ -91,23 +76,12 @@ namespace CEActExtraction.Settings.ExtractionTypes
             command.CommandText = sql;
             using DbDataReader reader = command.ExecuteReader();
             resultColumns = Enumerable.Range(0, reader.FieldCount).Select(reader.GetName).ToList();
-            List<string> columns = Columns();
-            int recordIdIndex = resultColumns.FindIndex(p => p.Equals(RecordIdColumn, StringComparison.InvariantCultureIgnoreCase));
-            List<int> indexes = columns.Select(c => resultColumns.FindIndex(p => p.Equals(c, StringComparison.InvariantCultureIgnoreCase))).ToList();
-            if (!string.IsNullOrWhiteSpace(RecordIdColumn) && RecordIdColumnIndex == columns.Count)
-                indexes.Add(recordIdIndex);
-
-            var records = new List<LocalDbData>();
+            var rows = new List<string[]>();
             while (reader.Read())
             {
-                records.Add(new LocalDbData
-                {
-                    RecordId = recordIdIndex >= 0 ? Text(reader.GetValue(recordIdIndex)) : null,
-                    Fields = indexes.Select(i => i >= 0 ? Text(reader.GetValue(i)) : "")
-                        .Select(v => new LocalDbDataField { Key = v, SearchValue = v, ResultValue = v }).ToList()
-                });
+                rows.Add(Enumerable.Range(0, reader.FieldCount).Select(i => Text(reader.GetValue(i))).ToArray());
             }
-            return records;
+            return Records(rows);
         }
 
         /// <summary>

@@ -70,13 +70,15 @@ namespace CEActFileConverter
         {
             const double margin = 40;
             XFont font = new XFont("Arial", 10);
+            XGraphics measure = XGraphics.CreateMeasureContext(new XSize(595, 842), XGraphicsUnit.Point, XPageDirection.Downwards);
+            using (measure)
             using (PdfDocument pdf = new PdfDocument())
             {
                 PdfPage page = null;
                 XGraphics gfx = null;
                 double y = 0;
                 double lineHeight = 0;
-                foreach (string line in lines.SelectMany(p => Wrap(p, font)))
+                foreach (string line in lines.SelectMany(p => Wrap(p, font, measure, measure.PageSize.Width - 2 * margin)))
                 {
                     ct.ThrowIfCancellationRequested();
                     if (gfx == null || y + lineHeight > page.Height.Point - margin)
@@ -99,10 +101,8 @@ namespace CEActFileConverter
             }
         }
 
-        static IEnumerable<string> Wrap(string line, XFont font)
+        static IEnumerable<string> Wrap(string line, XFont font, XGraphics measure, double width)
         {
-            const double width = 595 - 2 * 40;
-            XGraphics measure = XGraphics.CreateMeasureContext(new XSize(595, 842), XGraphicsUnit.Point, XPageDirection.Downwards);
             string current = "";
             foreach (string word in line.Split(' '))
             {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using CECommon.Structures;
-
 using System.Threading;
 
 namespace CECommon.Interfaces

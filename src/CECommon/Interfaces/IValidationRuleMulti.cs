@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using CECommon.Settings;
 using CECommon.Structures;
-
 using System.Threading;
 
 namespace CECommon.Interfaces

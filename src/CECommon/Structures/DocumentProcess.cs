@@ -2,8 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using CECommon.Interfaces;
-
 using CECommon.Settings;
+using Newtonsoft.Json;
 
 namespace CECommon.Structures
 {
@@ -20,8 +20,12 @@ namespace CECommon.Structures
         /// </summary>
         public List<WorkflowDocument> Documents { get; set; } = new List<WorkflowDocument>();
 
+        // The views of the documents are not written with the batch: Documents holds them
+        [JsonIgnore]
         public IEnumerable<WorkflowDocument> AllDocumentsAllLevels => Documents.SelectMany(Flatten);
+        [JsonIgnore]
         public List<WorkflowDocument> AllExportDocuments => AllDocumentsAllLevels.Where(p => !p.Documents.Any()).ToList();
+        [JsonIgnore]
         public IEnumerable<WorkflowDocument> CurrentExportDocuments => AllExportDocuments.Where(p => !p.IsProcessCompleted);
 
         static IEnumerable<WorkflowDocument> Flatten(WorkflowDocument doc) => new[] { doc }.Concat(doc.Documents.SelectMany(Flatten));

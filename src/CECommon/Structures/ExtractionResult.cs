@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using CECommon.Interfaces;
+using Newtonsoft.Json;
 
 namespace CECommon.Structures
 {
@@ -22,6 +23,7 @@ namespace CECommon.Structures
             }
         }
 
+        [JsonIgnore]
         public string ErrDescription => Alternatives.FirstOrDefault()?.ErrDescription;
         public IExtractionField ExtractionField { get; set; }
         public TrainingStates TrainingState { get; set; }
@@ -34,6 +36,7 @@ namespace CECommon.Structures
         /// <summary>
         /// False when an alternative failed a rule, or when a required field is blank
         /// </summary>
+        [JsonIgnore]
         public bool IsValidationValid =>
             !Alternatives.Any(p => p.IsValidationRuleValid == false) &&
             !(IsValidationFieldRequired && string.IsNullOrWhiteSpace(Value));

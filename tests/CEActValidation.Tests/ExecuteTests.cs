@@ -140,20 +140,15 @@ public class ExecuteTests : IDisposable
         // Values confirmed at the start need no new confirmation, so only an invalid value holds
         // a document back.
         batch.AllDocumentsAllLevels.SelectMany(p => p.ExtractionResults.Results).ToList().ForEach(p => p.IsValidationConfirmedInitial = true);
-        var progress = new List<string>();
+        var progress = new ListProgress();
 
-        new Validator(new Progress(progress), 1, CancellationToken.None).Execute(batch, main, new Populator());
+        new Validator(progress, 1, CancellationToken.None).Execute(batch, main, new Populator());
 
         Assert.True(valid.IsPartialValidationValid);
         Assert.False(invalid.IsPartialValidationValid);
         Assert.Null(memo.IsPartialValidationValid);
         Assert.Equal(ActivityStates.ValidationAwaitingManual, batch.Process.ActivityState);
-        Assert.Contains("Partial release initiated", progress);
-    }
-
-    class Progress(List<string> messages) : IProgress<ProgressMessage>
-    {
-        public void Report(ProgressMessage value) => messages.Add(value.Message);
+        Assert.Contains(progress.Messages, p => p.Message == "Partial release initiated");
     }
 
     class Populator : IFieldPopulator

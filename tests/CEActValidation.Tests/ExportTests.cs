@@ -1,6 +1,3 @@
-using System.Reflection;
-using System.Reflection.Emit;
-using System.Runtime.Loader;
 using CEActExtraction.Settings;
 using CEActExtraction.Settings.ExtractionTypes;
 using CEActFileConverter;
@@ -9,6 +6,7 @@ using CEActValidation.Settings;
 using CEActValidation.Settings.ValidationRules;
 using CECommon;
 using CECommon.Structures;
+using CEScripting;
 using ImageMagick;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -25,7 +23,6 @@ public class ExportTests : IDisposable
     readonly string folder = Directory.CreateTempSubdirectory("ceact-export-").FullName;
     readonly ExecutingAssembly oldAssembly = Global.ExecutingAssembly;
     readonly Guid projectId = Guid.NewGuid();
-    AssemblyLoadContext scripts;
     ValidationRuleRegex rule;
     LocalDatabase database;
 
@@ -36,30 +33,16 @@ public class ExportTests : IDisposable
             ValidationRulesCollection.RegexValidationRules.Remove(rule);
         if (database != null)
             DatabasesCollection.AllItems.Remove(database);
-        scripts?.Unload();
         Directory.Delete(folder, true);
-    }
-
-    /// <summary>
-    /// Loads an empty script assembly whose name holds the project id, as the host's compiled
-    /// scripts would be, so that the Validator finds it
-    /// </summary>
-    void LoadScriptAssembly()
-    {
-        var builder = new PersistedAssemblyBuilder(new AssemblyName("Scripts_" + projectId.ToString()), typeof(object).Assembly);
-        builder.DefineDynamicModule("Scripts").DefineType("Helper", TypeAttributes.NotPublic).CreateType();
-        var stream = new MemoryStream();
-        builder.Save(stream);
-        stream.Position = 0;
-        scripts = new AssemblyLoadContext("scripts", true);
-        scripts.LoadFromStream(stream);
     }
 
     [Fact]
     public void ExecuteExportsInvalidBatchToValidationModule()
     {
         Global.ExecutingAssembly = ExecutingAssembly.Process;
-        LoadScriptAssembly();
+        // The project's scripts (none) compiled and loaded, as the host does before Execute
+        Scripting.Initialize(Directory.CreateDirectory(Path.Combine(folder, "scripts")).FullName, projectId);
+        Assert.NotNull(Scripting.GetCompilationAssembly().Result);
         string input = Directory.CreateDirectory(Path.Combine(folder, "in")).FullName;
         string work = Directory.CreateDirectory(Path.Combine(folder, "work")).FullName;
 

@@ -228,11 +228,4 @@ public class ScriptingTests : IDisposable
         field.Alternatives.AddRange(values.Select(p => new Alternative { Value = p }));
         return field;
     }
-
-    class ListProgress : IProgress<ProgressMessage>
-    {
-        public List<ProgressMessage> Messages { get; } = new List<ProgressMessage>();
-
-        public void Report(ProgressMessage value) => Messages.Add(value);
-    }
 }

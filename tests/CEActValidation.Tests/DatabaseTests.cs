@@ -2,6 +2,7 @@ using CEActExtraction.Settings;
 using CEActExtraction.Settings.ExtractionTypes;
 using CEActValidation.Settings;
 using CEActValidation.Settings.ValidationRules;
+using CECommon;
 using CECommon.Interfaces;
 using CECommon.Structures;
 using Npgsql;
@@ -28,6 +29,8 @@ public class DatabaseTests : IDisposable
     readonly string table = "ceact_lookup_" + Guid.NewGuid().ToString("N");
     bool tableCreated;
     BaseDatabase database;
+    LocalDatabase dynamicDatabase;
+    readonly ExecutingAssembly oldAssembly = Global.ExecutingAssembly;
     ValidationRuleLookup rule;
     readonly ValidationSettings settings = new ValidationSettings();
 
@@ -215,8 +218,54 @@ public class DatabaseTests : IDisposable
         Assert.Equal(3, database.DataList.Count);
     }
 
+    /// <summary>
+    /// A second local database, named by the field DbName, that the rule uses instead of its own
+    /// </summary>
+    void UseDynamicDatabase(string[] columns, params string[] rows)
+    {
+        string file = Path.Combine(folder, "places.csv");
+        File.WriteAllLines(file, new[] { "Id;" + string.Join(";", columns) }.Concat(rows));
+        dynamicDatabase = new LocalDatabase { Name = "Places", ConnectionString = file, RecordIdColumn = "Id", SelectedColumns = [.. columns] };
+        DatabasesCollection.AllItems.Add(dynamicDatabase);
+        rule.DynamicDatabaseFieldName = "DbName";
+        Global.ExecutingAssembly = ExecutingAssembly.Process;
+    }
+
+    static ExtractionResult DbNameField() => new ExtractionResult { ExtractionField = new ExtractionField { Name = "DbName" }, Value = "Places" };
+
+    [Fact]
+    public void DynamicDatabaseWithOtherColumnNamesIsRefused()
+    {
+        CreateRule(false);
+        UseDynamicDatabase(["CustNo", "City", "Name"], "P1;1001;Oslo;Acme");
+
+        var error = Assert.Throws<Exception>(() => Run("", "Acme", "x", r => r.Add(DbNameField())));
+        Assert.StartsWith("Invalid fieldmapping", error.Message);
+    }
+
+    [Fact]
+    public void BatchFieldLookupUsesTheDynamicDatabaseNamedByABatchField()
+    {
+        CreateRule(false);
+        UseDynamicDatabase(["CustNo", "Name", "City"], "P1;1001;Acme;Trondheim");
+        var docProcess = new DocumentProcess();
+        var results = docProcess.ExtractionResults.Results;
+        foreach (var (field, value) in new[] { ("CustomerCustNo", ""), ("CustomerName", "Acme"), ("CustomerCity", "x") })
+            results.Add(new ExtractionResult { ExtractionField = new ExtractionField { Name = field }, Value = value });
+        results.Add(DbNameField());
+
+        // Execute validates the batch fields with no document
+        var result = rule.ExecuteMulti(null, results, docProcess, 1, new Progress<ProgressMessage>(), CancellationToken.None, settings);
+
+        Assert.True(result.IsValidAll);
+        Assert.Equal("Trondheim", Field(results, "City").Value);
+    }
+
     public void Dispose()
     {
+        Global.ExecutingAssembly = oldAssembly;
+        if (dynamicDatabase != null)
+            DatabasesCollection.AllItems.Remove(dynamicDatabase);
         if (rule != null)
             ValidationRulesCollection.LookupValidationRules.Remove(rule);
         if (database != null)

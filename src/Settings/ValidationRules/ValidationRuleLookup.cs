@@ -131,7 +131,7 @@ namespace CEActValidation.Settings.ValidationRules
             // We get it and replace the database we are validating against with it
             if (!string.IsNullOrWhiteSpace(DynamicDatabaseFieldName) && Global.ExecutingAssembly != ExecutingAssembly.None)
             {
-                var fieldDatabaseName = doc.ExtractionResults.Results.FirstOrDefault(p => p.ExtractionField.Name.Equals(DynamicDatabaseFieldName, StringComparison.InvariantCultureIgnoreCase)) 
+                var fieldDatabaseName = doc?.ExtractionResults.Results.FirstOrDefault(p => p.ExtractionField.Name.Equals(DynamicDatabaseFieldName, StringComparison.InvariantCultureIgnoreCase)) 
                                         ?? docProcess.ExtractionResults.Results.FirstOrDefault(p => p.ExtractionField.Name.Equals(DynamicDatabaseFieldName, StringComparison.InvariantCultureIgnoreCase));
                 
                 if (fieldDatabaseName == null)
@@ -158,15 +158,15 @@ namespace CEActValidation.Settings.ValidationRules
                 bool valid = false;
                 if (database.SelectedColumns.Count == Fields.Count)
                 {
+                    valid = true;
                     for (int i = 0; i < Fields.Count; i++)
                     {
                         if (!Fields[i].Name.Equals(database.SelectedColumns[i], StringComparison.InvariantCultureIgnoreCase))
                         {
+                            valid = false;
                             break;
                         }
                     }
-    
-                    valid = true;
                 }
 
                 if (!valid)
@@ -659,7 +659,7 @@ namespace CEActValidation.Settings.ValidationRules
             // We get it and replace the database we are validating against with it
             if (!string.IsNullOrWhiteSpace(DynamicDatabaseFieldName) && Global.ExecutingAssembly != ExecutingAssembly.None)
             {
-                var fieldDatabaseName = doc.ExtractionResults.Results.FirstOrDefault(p => p.ExtractionField.Name.Equals(DynamicDatabaseFieldName, StringComparison.InvariantCultureIgnoreCase)) 
+                var fieldDatabaseName = doc?.ExtractionResults.Results.FirstOrDefault(p => p.ExtractionField.Name.Equals(DynamicDatabaseFieldName, StringComparison.InvariantCultureIgnoreCase)) 
                                         ?? docProcess.ExtractionResults.Results.FirstOrDefault(p => p.ExtractionField.Name.Equals(DynamicDatabaseFieldName, StringComparison.InvariantCultureIgnoreCase));
                 
                 if (fieldDatabaseName == null)
@@ -686,15 +686,15 @@ namespace CEActValidation.Settings.ValidationRules
                 bool valid = false;
                 if (db.SelectedColumns.Count == Fields.Count)
                 {
+                    valid = true;
                     for (int i = 0; i < Fields.Count; i++)
                     {
                         if (!Fields[i].Name.Equals(db.SelectedColumns[i], StringComparison.InvariantCultureIgnoreCase))
                         {
+                            valid = false;
                             break;
                         }
                     }
-    
-                    valid = true;
                 }
 
                 if (!valid)

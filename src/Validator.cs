@@ -1019,8 +1019,9 @@ namespace CEActValidation
 
                 using (Aspose.Pdf.Document original = new Aspose.Pdf.Document(medium.FileName))
                 {
-                    // Both indices are 1-based. The page is copied to the target and the old copy
-                    // deleted. Moving page 2 to 4 in pages 1–5 gives 1, 3, 2, 4, 5.
+                    // Both indices are 1-based. Page iPage is copied to position iPageTarget and the
+                    // old copy deleted. Moving page 2 to 4 in pages 1–5 gives 1, 3, 2, 4, 5; moving
+                    // page 4 to 2 gives 1, 4, 2, 3, 5 (the insert moved the old copy down by one).
                     if (iPage < iPageTarget)
                     {
                         Aspose.Pdf.Page orPage = original.Pages[iPage];
@@ -1029,9 +1030,9 @@ namespace CEActValidation
                     }
                     else
                     {
-                        Aspose.Pdf.Page orPage = original.Pages[iPageTarget];
-                        original.Pages.Insert(iPage, orPage);
-                        original.Pages.Delete(iPageTarget);
+                        Aspose.Pdf.Page orPage = original.Pages[iPage];
+                        original.Pages.Insert(iPageTarget, orPage);
+                        original.Pages.Delete(iPage + 1);
                     }
 
                     if (medium.FileName.Equals(fileTemp, StringComparison.InvariantCultureIgnoreCase))

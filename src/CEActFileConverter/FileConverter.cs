@@ -70,7 +70,8 @@ namespace CEActFileConverter
         {
             const double margin = 40;
             XFont font = new XFont("Arial", 10);
-            XGraphics measure = XGraphics.CreateMeasureContext(new XSize(595, 842), XGraphicsUnit.Point, XPageDirection.Downwards);
+            XSize a4 = new XSize(595, 842);
+            XGraphics measure = XGraphics.CreateMeasureContext(a4, XGraphicsUnit.Point, XPageDirection.Downwards);
             using (measure)
             using (PdfDocument pdf = new PdfDocument())
             {
@@ -78,7 +79,7 @@ namespace CEActFileConverter
                 XGraphics gfx = null;
                 double y = 0;
                 double lineHeight = 0;
-                foreach (string line in lines.SelectMany(p => Wrap(p, font, measure, measure.PageSize.Width - 2 * margin)))
+                foreach (string line in lines.SelectMany(p => Wrap(p, font, measure, a4.Width - 2 * margin)))
                 {
                     ct.ThrowIfCancellationRequested();
                     if (gfx == null || y + lineHeight > page.Height.Point - margin)

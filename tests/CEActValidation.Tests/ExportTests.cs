@@ -154,9 +154,13 @@ public class ExportTests : IDisposable
 
         Assert.True(converted);
         List<ValidationPage> pages = new Validator(new ListProgress(), 7, CancellationToken.None).ConvertPdfToJpg(ValidationExportQuality.Low, files.Single(), Path.Combine(folder, "notes_"));
-        Assert.True(pages.Count > 1);
+        // Each line fits the page's width, so the 80 lines stay whole and fill two pages
+        Assert.Equal(2, pages.Count);
         using (var page = new MagickImage(pages[0].FileName))
+        {
             Assert.True(page.Statistics().GetChannel(PixelChannel.Red).Minimum < 100);
+            Assert.True(page.BoundingBox.Width > page.Width / 2);
+        }
 
         (List<string> asIs, bool convertedPdf) = converter.ConvertFile(files[0], settings, new WorkflowDocument());
         Assert.Equal(files, asIs);

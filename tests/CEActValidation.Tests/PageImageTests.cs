@@ -132,15 +132,17 @@ public class PageImageTests : IDisposable
         Assert.False(File.Exists(tempFile + ".pdf"));
     }
 
-    [Fact]
-    public void MovePagesPdfMovesPageTwoBeforePageFour()
+    [Theory]
+    [InlineData(2, 4, new[] { 110, 130, 120, 140, 150 })]
+    [InlineData(5, 1, new[] { 150, 110, 120, 130, 140 })]
+    public void MovePagesPdfMovesThePageToTheTarget(int page, int target, int[] widths)
     {
         var medium = new Medium { FileName = FivePages("doc.pdf") };
 
-        validator.MovePagesPdf(medium, 2, 4);
+        validator.MovePagesPdf(medium, page, target);
 
         Assert.EndsWith(".pdf.tmp", medium.FileName);
-        Assert.Equal(new[] { 110, 130, 120, 140, 150 }, Widths(medium.FileName));
+        Assert.Equal(widths, Widths(medium.FileName));
     }
 
     [Fact]

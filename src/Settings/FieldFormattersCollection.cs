@@ -380,6 +380,7 @@ namespace CEActValidation.Settings
         {
             foreach (var item in AllItems)
             {
+                (item as FieldFormatters.FieldFormatterDate)?.ReplaceDictionaryId(oldId, newId);
             }
         }
 

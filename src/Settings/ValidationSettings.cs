@@ -572,8 +572,9 @@ namespace CEActValidation.Settings
                         }
 
                         // Every non-default subprofile must use the same CloseBatchDialogLogic as
-                        // this profile. The check reads p.Profile for every mapping.
-                        if (ProfileMappings.Any(p => !p.Profile.IsDefault && 
+                        // this profile. A mapping without a profile is passed over here; its own
+                        // check above reports it.
+                        if (ProfileMappings.Any(p => p.Profile != null && !p.Profile.IsDefault && 
                             p.Profile.CloseBatchDialogLogic != CloseBatchDialogLogic))
                         {
                             retur.Add(new ValidateResult("A multi validation profile and its subprofiles must have the same Validation structure display format"));

@@ -215,7 +215,7 @@ public class SettingsTests : IDisposable
     }
 
     [Fact]
-    public void ProfileValidateReportsComboboxWithoutListRuleAndSubprofileWithOtherCloseLogic()
+    public void ProfileValidateReportsComboboxWithoutListRuleMissingSubprofileAndSubprofileWithOtherCloseLogic()
     {
         var regex = Regex("Digits", ".");
         ValidationRulesCollection.RegexValidationRules.Add(regex);
@@ -231,12 +231,15 @@ public class SettingsTests : IDisposable
             single.Validate().Select(p => p.Description));
 
         var multi = new ValidationSettings { Name = "Mixed", ProfileType = ValidationProfileTypes.Multi };
+        multi.ProfileMappings.Add(new ValidationProfileMapping { DocumentType = "Order", ProfileId = Guid.NewGuid() });
+        multi.ProfileMappings.Add(new ValidationProfileMapping { DocumentType = "Credit" }); // no profile chosen yet
         multi.ProfileMappings.Add(new ValidationProfileMapping { DocumentType = "Invoice", ProfileId = single.Id });
         Func<Guid, ValidationSettings> lookup = id => id == single.Id ? single : null;
         ValidationProfileMapping.GetValidationSettings += lookup;
         try
         {
-            Assert.Equal(new[] { "A multi validation profile and its subprofiles must have the same Validation structure display format" },
+            Assert.Equal(new[] { "Mapping of 'Order' : Validation profile was set but does not exist",
+                "A multi validation profile and its subprofiles must have the same Validation structure display format" },
                 multi.Validate().Select(p => p.Description));
         }
         finally
@@ -246,7 +249,7 @@ public class SettingsTests : IDisposable
     }
 
     [Fact]
-    public void ReplaceIdsReachFieldsAndLookupButtonsOfBothTemplates()
+    public void ReplaceIdsReachFieldsLookupButtonsOfBothTemplatesAndDateFormatters()
     {
         Guid oldRule = Guid.NewGuid(), newRule = Guid.NewGuid(), oldDb = Guid.NewGuid(), newDb = Guid.NewGuid();
         var profile = new ValidationSettings { ResourceDatabaseId = oldDb };
@@ -260,17 +263,20 @@ public class SettingsTests : IDisposable
         expander.Items.Add(dbButton);
         profile.DocumentTemplate.Tabs.Add(new ValidationFormTab { Name = "Doc", Items = { ruleButton } });
         profile.BatchTemplate.Tabs.Add(new ValidationFormTab { Name = "Batch", Items = { expander } });
+        var date = new FieldFormatterDate { Name = "Date", DictionaryId = oldDb };
+        FieldFormattersCollection.DateFieldFormatters.Add(date);
         Assert.True(profile.HasValidationRuleId(oldRule) && profile.HasDatabaseId(oldDb));
 
         profile.ReplaceValidationRuleId(oldRule, newRule);
         profile.ReplaceDatabaseId(oldDb, newDb);
+        FieldFormattersCollection.ReplaceIdGlobal(oldDb, newDb);
 
         Assert.False(profile.HasValidationRuleId(oldRule) || profile.HasDatabaseId(oldDb));
-        Assert.Equal(new[] { newRule, newRule, newRule, newDb, newDb }, new[]
+        Assert.Equal(new[] { newRule, newRule, newRule, newDb, newDb, newDb }, new[]
         {
             profile.DocumentValFields[0].ValidationRuleId, profile.BatchValFields[0].ValidationRuleId2,
             ((ValidationFormLookupValidationRule)ruleButton.LookupTypeObject).ValidationRuleId,
-            ((ValidationFormLookupBaseDatabase)dbButton.LookupTypeObject).DatabaseId, profile.ResourceDatabaseId
+            ((ValidationFormLookupBaseDatabase)dbButton.LookupTypeObject).DatabaseId, profile.ResourceDatabaseId, date.DictionaryId
         });
     }
 

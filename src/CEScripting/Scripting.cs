@@ -194,7 +194,7 @@ namespace CEScripting
                 return;
             if (!templates.TryGetValue(defaultTemplateName, out string template))
                 throw new ArgumentException("No sample script " + defaultTemplateName);
-            AddDocument(folderName, name, RenameClass(template, defaultTemplateName, name), false, true);
+            AddDocument(folderName, name, template, false, true);
         }
 
         /// <summary>
@@ -213,7 +213,8 @@ namespace CEScripting
 
         /// <summary>
         /// Adds a document. When one of that name exists, renameIfExists adds it under the first free
-        /// name made by appending a number (renaming its class too), otherwise it fails.
+        /// name made by appending a number, otherwise the existing document is kept. A class document
+        /// declares its first class under the document's final name.
         /// </summary>
         public static void AddDocument(string folderName, string name, string scriptText, bool renameIfExists, bool isClass)
         {
@@ -221,11 +222,14 @@ namespace CEScripting
             for (int i = 1; Exists(folderName, newName, isClass); i++)
             {
                 if (!renameIfExists)
-                    throw new InvalidOperationException($"Script document {name} already exists");
+                    return;
                 newName = name + i;
             }
-            if (isClass && newName != name)
-                scriptText = RenameClass(scriptText, name, newName);
+            if (isClass)
+            {
+                string className = CSharpSyntaxTree.ParseText(scriptText ?? "").GetRoot().DescendantNodes().OfType<ClassDeclarationSyntax>().FirstOrDefault()?.Identifier.ValueText;
+                scriptText = RenameClass(scriptText, className ?? newName, newName);
+            }
             WriteDocument(DocumentPath(folderName, newName, isClass), scriptText);
         }
 

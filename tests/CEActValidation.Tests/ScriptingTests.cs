@@ -175,19 +175,85 @@ public class ScriptingTests : IDisposable
         Assert.False(Scripting.ClassNameExists("First"));
     }
 
-    [Fact]
-    public async Task PastedScriptRuleIsAddedAsCopyOrFailsAsNew()
+    [Theory]
+    [InlineData(RulePasteLogic.AddNew, "CreditCheck:B,PadFormatter:B")]
+    [InlineData(RulePasteLogic.AddNewSameParents, "CreditCheck:B,CreditCheck1:A,PadFormatter:B,PadFormatter1:A")]
+    [InlineData(RulePasteLogic.ReplaceExisting, "CreditCheck:A,PadFormatter:A")]
+    public async Task FieldWithScriptRuleAndFormatterPastedIntoAnotherProjectKeepsTheScriptsBuilding(RulePasteLogic logic, string expected)
     {
-        Write(ValidationRuleScript.FolderName, "StartsWithPo", RuleClass);
-        Global.ExecutingAssembly = ExecutingAssembly.Process;
-        var rule = new ValidationRuleScript { ProjectId = projectId, Name = "StartsWithPo" };
-        rule.StoreItems();
+        Global.ExecutingAssembly = ExecutingAssembly.Designer;
+        ValidationRulesCollection.ClearCollections();
+        FieldFormattersCollection.ClearCollections();
+        Global.UpdatedStoredIds.Clear();
+        try
+        {
+            // Project A: copy a field with a script rule and a script formatter to the clipboard.
+            var clipboard = ScriptField("A");
+            clipboard.StoreItems();
+            clipboard = ObjectCopier.Clone(clipboard);
 
-        rule.UpdateFromStored(RulePasteLogic.AppendNo);
-        Assert.Throws<InvalidOperationException>(() => rule.UpdateFromStored(RulePasteLogic.NewName));
+            // Project B has a rule and a formatter of the same names with its own scripts.
+            ValidationRulesCollection.ClearCollections();
+            FieldFormattersCollection.ClearCollections();
+            Scripting.Initialize(Path.Combine(folder, "B"), Guid.NewGuid());
+            ScriptField("B");
 
-        Assert.Equal(["StartsWithPo", "StartsWithPo1"], (await Scripting.GetCompilationAssembly()).ExportedTypes.Select(p => p.Name).Order());
+            var profile = new ValidationSettings { Name = "B", DocumentValFields = { clipboard } };
+            clipboard.UpdateFromStored(logic);
+            // The designer then points every reference at the ids the paste recorded.
+            foreach (var (oldId, newId) in Global.UpdatedStoredIds.ToList())
+            {
+                profile.ReplaceValidationRuleId(oldId, newId);
+                profile.ReplaceFormatterId(oldId, newId);
+            }
+            clipboard.UnStoreItems();
+
+            var build = await Scripting.BuildInMemoryAsync();
+            Assert.Empty(build.Errors);
+            var documents = Directory.GetFiles(Path.Combine(folder, "B"), "*.cs", SearchOption.AllDirectories).Select(Path.GetFileNameWithoutExtension).Order().ToList();
+            Assert.Equal(expected, string.Join(",", documents.Select(p => p + ":" + (Read(p).Contains("\"A\"") ? "A" : "B"))));
+            var classes = System.Reflection.Assembly.Load(build.InMemoryAssembly).ExportedTypes.Select(p => p.Name).Order();
+            Assert.Equal(documents, classes);
+            Assert.Contains(clipboard.ValidationRule.Name, documents);
+            Assert.Contains(clipboard.Formatter.Name, documents);
+        }
+        finally
+        {
+            ValidationRulesCollection.ClearCollections();
+            FieldFormattersCollection.ClearCollections();
+            Global.UpdatedStoredIds.Clear();
+        }
     }
+
+    /// <summary>
+    /// A field of project <paramref name="origin"/> whose rule and formatter scripts hold its name
+    /// </summary>
+    ValidationField ScriptField(string origin)
+    {
+        Scripting.Initialize(Path.Combine(folder, origin), projectId);
+        Write(ValidationRuleScript.FolderName, "CreditCheck", $$"""
+            using CEActValidation.Settings;
+            using CEScriptObjects;
+            public class CreditCheck : ValidationRuleScriptBase
+            {
+                public override ValidationRuleResult Validate(SCDocument document, SCExtractionResult field) => new ValidationRuleResult(false, "{{origin}}");
+            }
+            """, origin);
+        Write(FieldFormatterScript.FolderName, "PadFormatter", $$"""
+            using CEScriptObjects;
+            public class PadFormatter : FieldFormatterScriptBase
+            {
+                public override FieldFormatterResult FormatField(string value) => new FieldFormatterResult { IsValid = true, FormattedValue = "{{origin}}" + value };
+            }
+            """, origin);
+        var rule = new ValidationRuleScript { Name = "CreditCheck" };
+        var formatter = new FieldFormatterScript { Name = "PadFormatter" };
+        ValidationRulesCollection.ScriptValidationRules.Add(rule);
+        FieldFormattersCollection.ScriptFieldFormatters.Add(formatter);
+        return new ValidationField { Name = "Credit", ValidationRule = rule, Formatter = formatter };
+    }
+
+    string Read(string name) => File.ReadAllText(Directory.GetFiles(Path.Combine(folder, "B"), name + ".cs", SearchOption.AllDirectories).Single());
 
     /// <summary>
     /// Runs the validator on a batch of one Invoice document whose OrderNo a simple rule checks for
@@ -216,10 +282,10 @@ public class ScriptingTests : IDisposable
         }
     }
 
-    void Write(string folderName, string name, string text)
+    void Write(string folderName, string name, string text, string project = "")
     {
-        Directory.CreateDirectory(Path.Combine(folder, folderName));
-        File.WriteAllText(Path.Combine(folder, folderName, name + ".cs"), text);
+        Directory.CreateDirectory(Path.Combine(folder, project, folderName));
+        File.WriteAllText(Path.Combine(folder, project, folderName, name + ".cs"), text);
     }
 
     static ExtractionResult Field(string name, params string[] values)

@@ -160,10 +160,10 @@ namespace CEActValidation.Settings.FieldFormatters
         case RulePasteLogic.Create_new:
           Scripting.AddDocument(FolderName, Name, StoredScript, false, true);
           break;
-        case RulePasteLogic.Overwrite:
+        case RulePasteLogic.Fail:
           Scripting.AddDocument(FolderName, Name, StoredScript, true, true);
           break;
-        case RulePasteLogic.Fail:
+        case RulePasteLogic.Overwrite:
           Scripting.OverwriteDocument(FolderName, Name, StoredScript);
           break;
       }

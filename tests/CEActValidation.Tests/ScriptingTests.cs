@@ -182,9 +182,7 @@ public class ScriptingTests : IDisposable
     public async Task FieldWithScriptRuleAndFormatterPastedIntoAnotherProjectKeepsTheScriptsBuilding(RulePasteLogic logic, string expected)
     {
         Global.ExecutingAssembly = ExecutingAssembly.Designer;
-        ValidationRulesCollection.ClearCollections();
-        FieldFormattersCollection.ClearCollections();
-        Global.UpdatedStoredIds.Clear();
+        SettingsTests.ClearStatics();
         try
         {
             // Project A: copy a field with a script rule and a script formatter to the clipboard.
@@ -193,8 +191,7 @@ public class ScriptingTests : IDisposable
             clipboard = ObjectCopier.Clone(clipboard);
 
             // Project B has a rule and a formatter of the same names with its own scripts.
-            ValidationRulesCollection.ClearCollections();
-            FieldFormattersCollection.ClearCollections();
+            SettingsTests.ClearStatics();
             Scripting.Initialize(Path.Combine(folder, "B"), Guid.NewGuid());
             ScriptField("B");
 
@@ -210,8 +207,9 @@ public class ScriptingTests : IDisposable
 
             var build = await Scripting.BuildInMemoryAsync();
             Assert.Empty(build.Errors);
-            var documents = Directory.GetFiles(Path.Combine(folder, "B"), "*.cs", SearchOption.AllDirectories).Select(Path.GetFileNameWithoutExtension).Order().ToList();
-            Assert.Equal(expected, string.Join(",", documents.Select(p => p + ":" + (Read(p).Contains("\"A\"") ? "A" : "B"))));
+            var files = Directory.GetFiles(Path.Combine(folder, "B"), "*.cs", SearchOption.AllDirectories).OrderBy(Path.GetFileNameWithoutExtension).ToList();
+            var documents = files.Select(Path.GetFileNameWithoutExtension).ToList();
+            Assert.Equal(expected, string.Join(",", files.Select(p => Path.GetFileNameWithoutExtension(p) + ":" + (File.ReadAllText(p).Contains("\"A\"") ? "A" : "B"))));
             var classes = System.Reflection.Assembly.Load(build.InMemoryAssembly).ExportedTypes.Select(p => p.Name).Order();
             Assert.Equal(documents, classes);
             Assert.Contains(clipboard.ValidationRule.Name, documents);
@@ -219,9 +217,7 @@ public class ScriptingTests : IDisposable
         }
         finally
         {
-            ValidationRulesCollection.ClearCollections();
-            FieldFormattersCollection.ClearCollections();
-            Global.UpdatedStoredIds.Clear();
+            SettingsTests.ClearStatics();
         }
     }
 
@@ -252,8 +248,6 @@ public class ScriptingTests : IDisposable
         FieldFormattersCollection.ScriptFieldFormatters.Add(formatter);
         return new ValidationField { Name = "Credit", ValidationRule = rule, Formatter = formatter };
     }
-
-    string Read(string name) => File.ReadAllText(Directory.GetFiles(Path.Combine(folder, "B"), name + ".cs", SearchOption.AllDirectories).Single());
 
     /// <summary>
     /// Runs the validator on a batch of one Invoice document whose OrderNo a simple rule checks for

@@ -30,7 +30,7 @@ public class SettingsTests : IDisposable
         Global.ExecutingAssembly = oldAssembly;
     }
 
-    static void ClearStatics()
+    internal static void ClearStatics()
     {
         ValidationRulesCollection.ClearCollections();
         FieldFormattersCollection.ClearCollections();

@@ -125,10 +125,9 @@ namespace CEActValidation
 
         public override void StoreItems()
         {
-            BaseDatabase database = Database;
+            // A copy is stored, so the shared database object keeps its data list.
+            BaseDatabase database = ObjectCopier.Clone(Database);
             if (database == null) { return; }
-            // The database object itself is changed here, not a copy, so its data list is cleared
-            // wherever else it is referenced.
             database.DataList = null; // prevent all database data from being stored!!!
             StoredDatabase = database;
         }

@@ -195,7 +195,7 @@ namespace CEActValidation
                         {
                             str.AppendLine($"{fld.ExtractionField.Name} : {fld.ErrDescription}");
                         }
-                        foreach (WorkflowDocument doc in docProcess.CurrentExportDocuments)
+                        foreach (WorkflowDocument doc in docProcess.CurrentExportDocuments.Where(p => p.ExtractionResults != null))
                         {
                             foreach (IExtractionResult fld in doc.ExtractionResults.Results.Where(p => !p.IsValidationValid && !p.IsValidationAlwaysValid))
                             {
@@ -219,7 +219,7 @@ namespace CEActValidation
             }
             else
             {
-                docProcess.Process.ActivityState = ActivityStates.ValidationAwaitingManual;
+                docProcess.Process.ActivityState = ActivityStates.ValidationComplete;
 
                 InitializeScript(baseSettings.Name, docProcess, settings.ProjectId);
                 script.ProcessBatchClosed(docProcess, docProcess.Process.ActivityState);

@@ -88,10 +88,9 @@ namespace CEActValidation.Settings
 
         public virtual void StoreItems()
         {
-            // Throws when the profile does not resolve, because StoreItems is called on a null
-            // Profile without checking.
+            // A profile that does not resolve leaves nothing stored.
             this.StoredProfile = this.Profile;
-            this.Profile.StoreItems();
+            this.StoredProfile?.StoreItems();
         }
         public virtual void UnStoreItems()
         {
@@ -103,10 +102,11 @@ namespace CEActValidation.Settings
         }
 
         /// <summary>
-        /// Needs StoreItems first; a null StoredProfile would throw here.
+        /// Needs StoreItems first; with no stored profile the mapping is pasted as it is.
         /// </summary>
         public virtual void UpdateFromStored(RulePasteLogic logic)
         {
+            if (this.StoredProfile == null) { return; }
             switch (logic)
             {
                 case RulePasteLogic.AddNew:

@@ -741,9 +741,8 @@ namespace CEActValidation.Settings
                     // field.
                     foreach (var settingsField in DocumentValFields.Union(BatchValFields).Where(p => p.ValidationRule == validationRule || p.ValidationRule2 == validationRule))
                     {
-                        // This name match is case-sensitive, unlike the lookups above, so a column
-                        // whose name differs only in case does not count.
-                        if (!tableFields.Any(p=> p.Name.Equals(settingsField.Name)))
+                        // Matched ignoring case, like the lookups above.
+                        if (!tableFields.Any(p=> p.Name.Equals(settingsField.Name, StringComparison.InvariantCultureIgnoreCase)))
                         {
                             retur.Add(new ValidateResult("Multi field validation rule'" + validationRule.Name + "' requires all mapped fields to be part of the same table (" + settingsField.Name + ") "));
                         }

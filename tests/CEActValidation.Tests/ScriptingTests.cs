@@ -126,9 +126,9 @@ public class ScriptingTests : IDisposable
 
         var docProcess = RunValidator("OrderProfile", " PO-1 ");
 
-        Assert.Equal(["loaded 1", "document Invoice", "validated OrderNo=PO-1", "closed ValidationAwaitingManual"],
+        Assert.Equal(["loaded 1", "document Invoice", "validated OrderNo=PO-1", "closed ValidationComplete"],
             progress.Messages.Where(p => p.ProgressType == ProgressTypes.Success).Select(p => p.Message));
-        Assert.Equal(ActivityStates.ValidationAwaitingManual, docProcess.Process.ActivityState);
+        Assert.Equal(ActivityStates.ValidationComplete, docProcess.Process.ActivityState);
         Assert.True(docProcess.Documents[0].ExtractionResults.Results[0].IsValidationValid);
     }
 
@@ -141,7 +141,7 @@ public class ScriptingTests : IDisposable
         var docProcess = RunValidator("OrderProfile", "PO-1");
 
         Assert.Contains(progress.Messages, p => p.ProgressType == ProgressTypes.Warning && p.Message == "Validation activity script OrderProfile has no corresponding class in scripting solution");
-        Assert.Equal(ActivityStates.ValidationAwaitingManual, docProcess.Process.ActivityState);
+        Assert.Equal(ActivityStates.ValidationComplete, docProcess.Process.ActivityState);
     }
 
     [Theory]

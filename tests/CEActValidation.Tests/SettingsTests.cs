@@ -215,6 +215,40 @@ public class SettingsTests : IDisposable
     }
 
     [Fact]
+    public void MultiProfileWithAMissingSubprofileAndADatabaseButtonIsCopiedWithoutTouchingTheLiveDatabase()
+    {
+        CEScripting.Scripting.Initialize(Path.Combine(Path.GetTempPath(), "ceact-none-" + Guid.NewGuid().ToString("N")), Guid.NewGuid());
+        var database = new LocalDatabase { Name = "Customers", DataList = [new LocalDbData { Fields = [] }] };
+        DatabasesCollection.AllItems.Add(database);
+        var multi = new ValidationSettings { Name = "Mixed", ProfileType = ValidationProfileTypes.Multi };
+        var missing = Guid.NewGuid();
+        multi.ProfileMappings.Add(new ValidationProfileMapping { DocumentType = "Order", ProfileId = missing });
+        var button = new ValidationFormLookupButton { Name = "Search", LookupType = ValidationFormLookupTypes.LocalDatabase };
+        ((ValidationFormLookupBaseDatabase)button.LookupTypeObject).DatabaseId = database.Id;
+        multi.DocumentTemplate.Tabs.Add(new ValidationFormTab { Name = "Doc", Items = { button } });
+        Func<Guid, ValidationSettings> lookup = id => null;
+        ValidationProfileMapping.GetValidationSettings += lookup;
+        try
+        {
+            multi.StoreItems();
+            var clipboard = ObjectCopier.Clone(multi);
+            multi.UnStoreItems();
+            clipboard.UpdateFromStored(RulePasteLogic.AddNew);
+
+            Assert.Equal(missing, clipboard.ProfileMappings[0].ProfileId);
+            Assert.Single(database.DataList);
+            // The pasted button takes the database of that name that the project has.
+            var pasted = (ValidationFormLookupButton)clipboard.DocumentTemplate.Tabs[0].Items[0];
+            Assert.Equal(database.Id, ((ValidationFormLookupBaseDatabase)pasted.LookupTypeObject).DatabaseId);
+        }
+        finally
+        {
+            ValidationProfileMapping.GetValidationSettings -= lookup;
+            CEScripting.Scripting.Initialize(null, Guid.Empty);
+        }
+    }
+
+    [Fact]
     public void ProfileValidateReportsComboboxWithoutListRuleMissingSubprofileAndSubprofileWithOtherCloseLogic()
     {
         var regex = Regex("Digits", ".");

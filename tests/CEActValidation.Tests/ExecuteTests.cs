@@ -108,7 +108,7 @@ public class ExecuteTests : IDisposable
     [Fact]
     public void AFormatterThatFailsLeavesItsFieldForManualValidation()
     {
-        var broken = new FieldFormatterSimple { Name = "Broken", OutputFormat = "ABC" };
+        var broken = new FieldFormatterSimple { Name = "Broken", OutputFormat = "{ABC}" };
         FieldFormattersCollection.SimpleFieldFormatters.Add(broken);
         try
         {

@@ -18,7 +18,8 @@ public class FormatterTests
     {
         var f = RuleTests.Field("F", values);
         var ret = formatter.Execute(new WorkflowDocument(), f, 1, progress, CancellationToken.None, SrcApplications.Validation);
-        Assert.All(f.Alternatives, p => Assert.True(p.IsValidationConfirmed));
+        // Only an alternative that was formatted is confirmed
+        Assert.All(f.Alternatives, p => Assert.Equal(p.IsValidationRuleValid != false, p.IsValidationConfirmed));
         return (ret, f.Alternatives.Select(p => p.Value).ToArray(), f.Alternatives.Select(p => p.IsValidationRuleValid).ToArray());
     }
 
@@ -66,6 +67,10 @@ public class FormatterTests
     [InlineData("1,234", false, false, "1234.00")]
     [InlineData("1,235", false, true, "1.24")]
     [InlineData(" ", false, false, "")]
+    [InlineData("-0,50", true, false, "-0.50")]
+    [InlineData(".50", false, false, "0.50")]
+    [InlineData("12.5", false, false, "12.50")]
+    [InlineData("-", true, false, "")]
     public void AmountFormatter(string value, bool negatives, bool threeDecimals, string expected)
     {
         var formatter = new FieldFormatterAmount { AllowNegativeAmounts = negatives, AllowThreeDecimals = threeDecimals };
@@ -78,8 +83,7 @@ public class FormatterTests
         var formatter = new FieldFormatterAmount { DefaultEmptyField = true, OutputDecimalSign = ",", OutputDecimalCount = 3 };
         Assert.Equal(new[] { "0,000", "1234,500" }, Run(formatter, "", "1.234,50").values);
         formatter.OutputDecimalCount = 0;
-        Assert.Equal(new[] { "0", "12" }, Run(formatter, "", "12.34").values);
-        Assert.Equal(new bool?[] { false }, Run(formatter, "abc").valid);
+        Assert.Equal(new[] { "0", "12", "0" }, Run(formatter, "", "12.34", "abc").values);
     }
 
     [Theory]
@@ -115,7 +119,7 @@ public class FormatterTests
     public void DateFormatterMapsMonthNamesWithItsDictionary()
     {
         var folder = Directory.CreateTempSubdirectory().FullName;
-        File.WriteAllLines(Path.Combine(folder, "months.txt"), ["january;01", "März;03", "mai;05"], System.Text.Encoding.Latin1);
+        File.WriteAllLines(Path.Combine(folder, "months.txt"), ["january;01", "", "März;03", "junk", "mai;05"], System.Text.Encoding.Latin1);
         var dict = new Dict { Name = "Months", ConnectionString = "months.txt" };
         var formatter = new FieldFormatterDate { ProjectId = Guid.NewGuid(), Dictionary = dict, OutputFormat = "yyyy-MM-dd" };
         ProjectsCollection.ProjectFolders[formatter.ProjectId] = folder;

@@ -55,8 +55,12 @@ namespace CEActValidation.Settings.FieldFormatters
           intermediate += character;
         }
       }
+      // A value without digits is cleaned to nothing and formatted as an empty value.
+      if (!intermediate.Any(char.IsDigit))
+      {
+        return FormatValue("", logMsg, logInfo, ct, source);
+      }
       //convert amount string to decimal
-      var iamount = 0;
       var amount = (decimal)0;
       var isNeg = false;
       // A trailing hyphen marks a negative amount. Every hyphen is then removed, so "12.50-"
@@ -66,25 +70,22 @@ namespace CEActValidation.Settings.FieldFormatters
         intermediate = intermediate.Replace("-", "");
         isNeg = true;
       }
-      // Two decimals apply only when the point is third from the end and at least one digit comes
-      // before it. "12.50" gives 12.5, but ".50" has length 3, falls through to the no-decimal
-      // branch and gives 50.
-      if (intermediate.LastIndexOf(".") == intermediate.Length - 3 && intermediate.Length > 3)
+      // One or two decimals apply when the point is second or third from the end. "12.50" gives
+      // 12.5, "12.5" gives 12.5 and ".50" gives 0.5.
+      var decimals = intermediate.Length - 1 - intermediate.LastIndexOf(".");
+      if (intermediate.Contains(".") && (decimals == 1 || decimals == 2))
       {
-        //two decimals
+        //one or two decimals
         intermediate = intermediate.Replace(".", "");
-        // The whole part is parsed as int, so it must fit in int range. Its sign is copied to the
-        // fraction: "-1.50" gives -1 + (-1 * 50 / 100) = -1.5.
-        iamount = int.Parse(intermediate.Substring(0, intermediate.Length - 2));
-        amount = (iamount < 0 ? -1 : 1) * decimal.Parse(intermediate.Substring(intermediate.Length - 2)) / 100 + iamount;
+        // The digits are read as one number, sign included, and divided: "-0.50" gives -50 / 100.
+        amount = decimal.Parse(intermediate) / (decimals == 1 ? 10 : 100);
       }
       else if (AllowThreeDecimals && intermediate.LastIndexOf(".") == intermediate.Length - 4 && intermediate.Length > 3)
       {
         //three decimals
         intermediate = intermediate.Replace(".", "");
-        // Same as the two-decimal case with 1000 as divisor. "1.234" gives 1 + 234 / 1000 = 1.234.
-        iamount = int.Parse(intermediate.Substring(0, intermediate.Length - 3));
-        amount = (iamount < 0 ? -1 : 1) * decimal.Parse(intermediate.Substring(intermediate.Length - 3)) / 1000 + iamount;
+        // Same as the two-decimal case with 1000 as divisor. "1.234" gives 1234 / 1000 = 1.234.
+        amount = decimal.Parse(intermediate) / 1000;
       }
       else
       {

@@ -80,14 +80,14 @@ namespace CEActValidation.Settings.FieldFormatters
       foreach (var alt in field.Alternatives)
       {
         // A failure is stored on its own alternative instead of being thrown, so the remaining
-        // alternatives are still formatted.
+        // alternatives are still formatted. A cancellation stops the run.
         try
         {
-          // This flag is set before formatting, so it stays true even when FormatValue throws.
-          alt.IsValidationConfirmed = true;
+          // Only a value that was formatted is confirmed.
           alt.Value = FormatValue(alt.Value, logMsg, logInfo, ct, source);
+          alt.IsValidationConfirmed = true;
         }
-        catch (Exception ex)
+        catch (Exception ex) when (ex is not OperationCanceledException)
         {
           alt.IsValidationRuleValid = false;
           alt.ErrDescription = "Formatter '" + Name + "' failed: " + ex.Message;

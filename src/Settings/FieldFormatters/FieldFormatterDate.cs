@@ -133,11 +133,15 @@ namespace CEActValidation.Settings.FieldFormatters
         }
         var sep = new[] { ";" };
         // Replacements run in file order, so an earlier line can change text that a later line
-        // matches. Each line needs at least two ';'-separated parts. For example, "march;03" turns
-        // "5 march 2016" into "5 03 2016".
+        // matches. A line without two ';'-separated parts, such as an empty one, is skipped. For
+        // example, "march;03" turns "5 march 2016" into "5 03 2016".
         foreach (var line in content)
         {
           var parts = line.Split(sep, StringSplitOptions.RemoveEmptyEntries);
+          if (parts.Length < 2)
+          {
+            continue;
+          }
           value = value.Replace(parts[0].ToLower(), parts[1].ToLower());
         }
       }

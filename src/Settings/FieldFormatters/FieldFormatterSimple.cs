@@ -81,6 +81,8 @@ namespace CEActValidation.Settings.FieldFormatters
 				return value;
 			if (string.IsNullOrWhiteSpace(value))
 				return "";
+			if (!pattern.Contains("{"))
+				return pattern;
 			do
 			{
 				int startIndex = pattern.IndexOf("{");
@@ -315,11 +317,11 @@ namespace CEActValidation.Settings.FieldFormatters
 			{
 				// Bracket counts are checked before a trial parse, because unbalanced patterns
 				// would make the parse loop misbehave.
-				if (OutputFormat.Count(p => p == '(') != OutputFormat.Count(p => p == ')'))
+				if (OutputFormat?.Count(p => p == '(') != OutputFormat?.Count(p => p == ')'))
 				{
 					results.Add(new ValidateResult("Invalid number of '(' and ')' in output format : " + OutputFormat));
 				}
-				else if (OutputFormat.Count(p => p == '{') != OutputFormat.Count(p => p == '}'))
+				else if (OutputFormat?.Count(p => p == '{') != OutputFormat?.Count(p => p == '}'))
 				{
 					results.Add(new ValidateResult("Invalid number of '{' and '}' in output format : " + OutputFormat));
 				}

@@ -188,6 +188,17 @@ public class DatabaseTests : IDisposable
     }
 
     [Fact]
+    public void DesignerLookupPassesOverAFieldWithoutAResult()
+    {
+        CreateRule(false);
+        Global.ExecutingAssembly = ExecutingAssembly.CrownDesigner;
+        var (results, result) = Run("", "Acme", "Olso", r => r.RemoveAll(p => p.ExtractionField.Name == "CustomerCustNo"));
+
+        Assert.True(result.IsValidAll);
+        Assert.Equal("Oslo", Field(results, "City").Value);
+    }
+
+    [Fact]
     public void RelationalLookupIgnoresLeadingZeros()
     {
         CreateRule(true);

@@ -20,6 +20,7 @@ public class InvoiceTests : IDisposable
     readonly CEActExtraction.Settings.ExtractionTypes.Dictionary currency;
     readonly AmountLocator locator = new AmountLocator { Name = "Amounts" };
     readonly ValidationRuleInvoice rule;
+    readonly HashSet<string> notFound = new();
 
     public InvoiceTests()
     {
@@ -55,7 +56,7 @@ public class InvoiceTests : IDisposable
         foreach (var field in rule.Fields.Take(20))
         {
             settings.DocumentValFields.Add(new ValidationField { Name = field.Name, IsVisible = true, ValidationRuleId = rule.Id, ValidationRuleFieldId = field.Id });
-            var res = new ExtractionResult { ExtractionField = new ExtractionField { Name = field.Name }, TrainingState = TrainingStates.New };
+            var res = new ExtractionResult { ExtractionField = new ExtractionField { Name = field.Name }, TrainingState = notFound.Contains(field.Name) ? TrainingStates.Unknwon : TrainingStates.New };
             res.Alternatives.Add(new Alternative { Value = values.GetValueOrDefault(field.Name, ""), PageIndex = 0, Line = new OcrLine { PageIndex = 0, Left = 80, Right = 95, Top = 80, Bottom = 82 } });
             doc.ExtractionResults.Results.Add(res);
         }
@@ -126,6 +127,18 @@ public class InvoiceTests : IDisposable
         Assert.Equal("EUR", fields["Currency"].Value);
         Assert.Equal(0, fields["NetAmount1"].Alternatives.Single().PageIndex);
         Assert.False(fields["NetAmount2"].IsValidationConfirmed);
+    }
+
+    [Fact]
+    public void AFourthPairAndCostsAddUpAndTheExtractedSubtotalsStay()
+    {
+        // NetAmount1 was not found: it is derived from its tax at Germany's first rate (19%)
+        notFound.Add("NetAmount1");
+        var (result, fields) = Run("DE", Amounts("Currency", "eur", "TaxAmount1", "19.00", "NetAmount4", "50.00", "TaxAmount4", "3.50",
+            "Cost1", "10.00", "SubTotal", "150.00", "TaxTotal", "22.50", "Total", "182.50"));
+
+        Assert.True(result.IsValidAll, result.ErrDescription);
+        Assert.Equal(["100.00", "150.00", "22.50"], new[] { "NetAmount1", "SubTotal", "TaxTotal" }.Select(p => fields[p].Value));
     }
 
     [Theory]

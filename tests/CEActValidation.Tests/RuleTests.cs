@@ -143,6 +143,7 @@ public class RuleTests
     [InlineData("gb82west12345698765432", true)]
     [InlineData("NL91ABNA0417164301", false)]
     [InlineData("NL9", false)]
+    [InlineData("NL91-ABNA-0417-1643-00", false)]
     [InlineData("", false)]
     public void FunctionRuleIban(string value, bool valid)
     {
@@ -157,6 +158,8 @@ public class RuleTests
     [InlineData("111222333", Country.Belgium, false, "111222333")]
     [InlineData("93.05.18-223.61", Country.Belgium, true, "93051822361")]
     [InlineData("01.01.01-001.26", Country.Belgium, true, "01010100126")]
+    [InlineData("15.01.01-001.29", Country.Belgium, true, "15010100129")]
+    [InlineData("05.01.01-001.81", Country.Belgium, true, "05010100181")]
     public void FunctionRuleSsnChecksOnlyTheSelectedCountries(string value, Country country, bool valid, string after)
     {
         var rule = new ValidationRuleFunction { FunctionType = ValidationRuleFunctionTypes.Ssn };
@@ -171,6 +174,7 @@ public class RuleTests
     [InlineData("DE 136 695 976", false, Country.Germany, true, "DE136695976")]
     [InlineData("NL004495445B01", true, Country.Germany, false, "NL004495445B01")]
     [InlineData("18547290", true, Country.Romania, true, "RO0018547290")]
+    [InlineData("EE100000010", false, Country.Estonia, true, "EE100000010")]
     [InlineData("", true, Country.Netherlands, false, "")]
     public void FunctionRuleVatChecksOnlyTheSelectedCountries(string value, bool format, Country country, bool valid, string after)
     {
@@ -204,6 +208,7 @@ public class RuleTests
         var res = Run(rule, f);
         Assert.Equal((valid, after, display), (res.IsValidAll, f.Value, f.Alternatives[0].DisplayValue));
         Assert.Equal(valid ? null : "Value cannot be found in the list", res.ErrDescription);
+        Assert.Equal(2, rule.ListTypeObject.ValuesList.Count); // no blank entry joins the saved values
     }
 
     [Fact]

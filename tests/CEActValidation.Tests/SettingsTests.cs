@@ -299,18 +299,21 @@ public class SettingsTests : IDisposable
         profile.BatchTemplate.Tabs.Add(new ValidationFormTab { Name = "Batch", Items = { expander } });
         var date = new FieldFormatterDate { Name = "Date", DictionaryId = oldDb };
         FieldFormattersCollection.DateFieldFormatters.Add(date);
-        Assert.True(profile.HasValidationRuleId(oldRule) && profile.HasDatabaseId(oldDb));
+        var invoice = new ValidationRuleInvoice { CurrencyDatabaseId = oldDb };
+        ValidationRulesCollection.InvoiceValidationRules.Add(invoice);
+        Assert.True(profile.HasValidationRuleId(oldRule) && profile.HasDatabaseId(oldDb) && invoice.HasDatabaseId(oldDb));
 
         profile.ReplaceValidationRuleId(oldRule, newRule);
         profile.ReplaceDatabaseId(oldDb, newDb);
         FieldFormattersCollection.ReplaceIdGlobal(oldDb, newDb);
+        ValidationRulesCollection.ReplaceIdGlobal(oldDb, newDb);
 
         Assert.False(profile.HasValidationRuleId(oldRule) || profile.HasDatabaseId(oldDb));
-        Assert.Equal(new[] { newRule, newRule, newRule, newDb, newDb, newDb }, new[]
+        Assert.Equal(new[] { newRule, newRule, newRule, newDb, newDb, newDb, newDb }, new[]
         {
             profile.DocumentValFields[0].ValidationRuleId, profile.BatchValFields[0].ValidationRuleId2,
             ((ValidationFormLookupValidationRule)ruleButton.LookupTypeObject).ValidationRuleId,
-            ((ValidationFormLookupBaseDatabase)dbButton.LookupTypeObject).DatabaseId, profile.ResourceDatabaseId, date.DictionaryId
+            ((ValidationFormLookupBaseDatabase)dbButton.LookupTypeObject).DatabaseId, profile.ResourceDatabaseId, date.DictionaryId, invoice.CurrencyDatabaseId
         });
     }
 

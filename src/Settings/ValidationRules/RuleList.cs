@@ -196,8 +196,8 @@ namespace CEActValidation.Settings.ValidationRules
     }
 
     /// <summary>
-    /// This is the value source behind a list rule. GenerateValues returns ValuesList itself, not a
-    /// copy, so callers and the empty-entry insert share one list.
+    /// This is the value source behind a list rule. GenerateValues returns ValuesList itself, or a
+    /// copy of it with the blank entry when empty values are allowed.
     /// </summary>
     [Serializable()]
     public abstract class ValidationRuleListTypeBase : IMigrate, IItemsCopyPaste
@@ -321,10 +321,10 @@ namespace CEActValidation.Settings.ValidationRules
 
             if (allowEmpty)
             {
-                // Only one blank entry is added, at the front, even though GenerateValues may run
-                // again on the same list.
+                // The blank entry is added, at the front, to a copy, so the built list stays as it
+                // was read.
                 if (!ValuesList.Any(p => p.Value == ""))
-                    ValuesList.Insert(0, new ValidationListItem(""));
+                    return ValuesList.Prepend(new ValidationListItem("")).ToList();
             }
 
             return ValuesList;
@@ -472,10 +472,11 @@ namespace CEActValidation.Settings.ValidationRules
 
         public override List<ValidationListItem> GenerateValues(WorkflowDocument doc, IDocumentProcess docProcess, bool allowEmpty)
         {
+            // The blank entry goes into a copy, so it is never saved with the configured values.
             if (allowEmpty)
             {
                 if (!ValuesList.Any(p => p.Value == ""))
-                    ValuesList.Insert(0, new ValidationListItem(""));
+                    return ValuesList.Prepend(new ValidationListItem("")).ToList();
             }
             return ValuesList;
         }

@@ -250,8 +250,9 @@ public class ValidationRuleDate : ValidationRuleBase
             {
                 var xnReferenceDate = xml.CreateElement("ReferenceDate") ?? throw new InvalidOperationException("Failed to create element 'ReferenceDate'");
                 // The fixed format drops the DateTimeKind and any fractional seconds, so a
-                // reloaded reference date can differ below one second.
-                xnReferenceDate.InnerText = ReferenceDate.ToString("yyyy-MM-ddTHH:mm:ss");
+                // reloaded reference date can differ below one second. It is written in the
+                // invariant culture, as it is read.
+                xnReferenceDate.InnerText = ReferenceDate.ToString("yyyy-MM-ddTHH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
                 xnMain.AppendChild(xnReferenceDate);
             }
 
@@ -374,7 +375,7 @@ public class ValidationRuleDate : ValidationRuleBase
                 }
                 return new ValidationRuleResult(true);
             }
-            catch (Exception)
+            catch (Exception e) when (e is not OperationCanceledException)
             {
                 return new ValidationRuleResult(false, "Date is not in a valid format");
             }

@@ -481,30 +481,34 @@ namespace CEActValidation.Settings.ValidationRules
                     var total = ConvertToDecimal(fTotal);
 
                     // NetAmount1/TaxAmount1 and NetAmount2/TaxAmount2 filled in?
-                    if (fNetAmount1.TrainingState == TrainingStates.Unknwon)
+                    // Pair 1 takes the country's first tax rate and pair 2 its second; a rate the
+                    // country does not have is 0.
+                    decimal taxRate1 = taxRates.Count > 1 ? taxRates[1] / 100 : 0;
+                    decimal taxRate2 = taxRates.Count > 2 ? taxRates[2] / 100 : 0;
+                    if (fNetAmount1.TrainingState == TrainingStates.Unknwon && taxRate1 != 0)
                     {
-                        // A net amount that was not found is derived from its tax amount using
-                        // fixed rates, 9% for pair 1 and 21% for pair 2. For example, a tax amount
-                        // of 9.00 gives 9.00 / 0.09 = 100.00. This runs before the tax fill-in, so
-                        // when both fields of a pair are unknown, both end up as 0.00.
-                        fNetAmount1.Value = (ConvertToDecimal(fTaxAmount1) / 0.09M).ToString("0.00");
+                        // A net amount that was not found is derived from its tax amount at the
+                        // pair's rate. For example, a tax amount of 19.00 at 19% gives 19.00 / 0.19
+                        // = 100.00. This runs before the tax fill-in, so when both fields of a pair
+                        // are unknown, both end up as 0.00.
+                        fNetAmount1.Value = (ConvertToDecimal(fTaxAmount1) / taxRate1).ToString("0.00");
                     }
 
-                    if (fNetAmount2.TrainingState == TrainingStates.Unknwon)
+                    if (fNetAmount2.TrainingState == TrainingStates.Unknwon && taxRate2 != 0)
                     {
-                        fNetAmount2.Value = (ConvertToDecimal(fTaxAmount2) / 0.21M).ToString("0.00");
+                        fNetAmount2.Value = (ConvertToDecimal(fTaxAmount2) / taxRate2).ToString("0.00");
                     }
 
                     if (fTaxAmount1.TrainingState == TrainingStates.Unknwon)
                     {
                         // This is the reverse step: a missing tax amount is computed from the net
-                        // amount, for example 100.00 * 0.21 = 21.00 for pair 2.
-                        fTaxAmount1.Value = (ConvertToDecimal(fNetAmount1) * 0.09M).ToString("0.00");
+                        // amount, for example 100.00 * 0.07 = 7.00 at 7%.
+                        fTaxAmount1.Value = (ConvertToDecimal(fNetAmount1) * taxRate1).ToString("0.00");
                     }   
 
                     if (fTaxAmount2.TrainingState == TrainingStates.Unknwon)
                     {
-                        fTaxAmount2.Value = (ConvertToDecimal(fNetAmount2) * 0.21M).ToString("0.00");
+                        fTaxAmount2.Value = (ConvertToDecimal(fNetAmount2) * taxRate2).ToString("0.00");
                     }
 
                     // Only NetAmount1 and TaxAmount1?
@@ -570,11 +574,10 @@ namespace CEActValidation.Settings.ValidationRules
                                       + ConvertToDecimal(fCost1)
                                       + ConvertToDecimal(fCost2)
                                       - ConvertToDecimal(fDisc);
-                    // Only three tax amounts are summed. TaxAmount4 does not take part in the
-                    // totals.
                     var taxTotal = ConvertToDecimal(fTaxAmount1)
                                       + ConvertToDecimal(fTaxAmount2)
-                                      + ConvertToDecimal(fTaxAmount3);
+                                      + ConvertToDecimal(fTaxAmount3)
+                                      + ConvertToDecimal(fTaxAmount4);
                     // This adds the extracted SubTotal field and the summed tax amounts. It is
                     // later compared with Total, so the SubTotal field is expected to hold the net
                     // subtotal before tax.
@@ -636,7 +639,8 @@ namespace CEActValidation.Settings.ValidationRules
                             // before the total check further down.
                             taxTotal = ConvertToDecimal(fTaxAmount1)
                                           + ConvertToDecimal(fTaxAmount2)
-                                          + ConvertToDecimal(fTaxAmount3);
+                                          + ConvertToDecimal(fTaxAmount3)
+                                          + ConvertToDecimal(fTaxAmount4);
 
                             // If all values are found, insert these new values
                             // There might be cost included!
@@ -733,7 +737,8 @@ namespace CEActValidation.Settings.ValidationRules
                                   - ConvertToDecimal(fDisc);
                     taxTotal = ConvertToDecimal(fTaxAmount1)
                                   + ConvertToDecimal(fTaxAmount2)
-                                  + ConvertToDecimal(fTaxAmount3);
+                                  + ConvertToDecimal(fTaxAmount3)
+                                  + ConvertToDecimal(fTaxAmount4);
                     // Both sides are rounded to cents before the comparison. For example, 100.004
                     // + 20.999 = 121.003 rounds to 121.00 and matches a total of 121.00 exactly,
                     // with no tolerance needed.
@@ -818,11 +823,10 @@ namespace CEActValidation.Settings.ValidationRules
                     UpdateFieldValue(fCost1);
                     UpdateFieldValue(fCost2);
                     UpdateFieldValue(fDisc);
-                    // A zero amountTotal leaves the extracted SubTotal value in place. TaxTotal
-                    // passes forceOverride, so it always receives the calculated tax total, even
-                    // when that is 0.
-                    UpdateFieldValue(fSubTotal, amountTotal);
-                    UpdateFieldValue(fTaxTotal, taxTotal, true);
+                    // The subtotals keep their values: extracted, or calculated above when
+                    // OverrideSubTotals is set.
+                    UpdateFieldValue(fSubTotal);
+                    UpdateFieldValue(fTaxTotal);
                     UpdateFieldValue(fTotal);
 
                     #endregion
@@ -1421,9 +1425,7 @@ namespace CEActValidation.Settings.ValidationRules
         /// <returns>True if Guid id is contained in this validation rule</returns>
         public override bool HasDatabaseId(Guid id)
         {
-            // Only the tax rate database is reported and replaced here. CurrencyDatabaseId is not
-            // part of these database Id checks.
-            if (TaxRatesDatabaseId.Equals(id))
+            if (TaxRatesDatabaseId.Equals(id) || CurrencyDatabaseId.Equals(id))
             {
                 return true;
             }
@@ -1441,6 +1443,10 @@ namespace CEActValidation.Settings.ValidationRules
             if (TaxRatesDatabaseId.Equals(oldId))
             {
                 TaxRatesDatabaseId = newId;
+            }
+            if (CurrencyDatabaseId.Equals(oldId))
+            {
+                CurrencyDatabaseId = newId;
             }
         }
 

@@ -211,6 +211,12 @@ namespace CEActValidation.Settings.ValidationRules
                         var search = Fields.FindIndex(p => p.Name.Equals(ruleField.Name, StringComparison.InvariantCultureIgnoreCase));
                         var field = results.FirstOrDefault(p => p.ExtractionField.Name.Equals(valField.Name, StringComparison.InvariantCultureIgnoreCase));
 
+                        // A field with no result yet is passed over, as the run below does
+                        if (field == null)
+                        {
+                            continue;
+                        }
+
                         validationRuleCount = field.Alternatives.Count();
                         break;
                     }
@@ -543,6 +549,7 @@ namespace CEActValidation.Settings.ValidationRules
             var resultData = new List<LocalDbData>();
             
             var query = "SELECT * FROM " + db.Prefix + db.Table + " WHERE";
+            var values = new List<string>();
 
             bool isEmptySearchField = true;
             string recordIndex = null;
@@ -579,7 +586,9 @@ namespace CEActValidation.Settings.ValidationRules
 
                     if (!string.IsNullOrWhiteSpace(alternative.Value))
                     {
-                        var escapedValue = alternative.Value.Replace("'", "''");
+                        // The value is sent as a parameter, without its leading zeros when they are ignored
+                        var parameter = "@p" + values.Count;
+                        values.Add(ruleField.IgnoreLeadingZeros ? alternative.Value.TrimStart('0') : alternative.Value);
 
                         if (!query.EndsWith("WHERE"))
                         {
@@ -590,11 +599,11 @@ namespace CEActValidation.Settings.ValidationRules
                         {
                             if (ruleField.IgnoreLeadingZeros)
                             {
-                                query += $" SUBSTRING({ruleField.Name}, PATINDEX('%[^0]%', {ruleField.Name}+'.'), LEN({ruleField.Name})) = '{escapedValue.TrimStart('0')}'";
+                                query += $" SUBSTRING({ruleField.Name}, PATINDEX('%[^0]%', {ruleField.Name}+'.'), LEN({ruleField.Name})) = {parameter}";
                             }
                             else
                             {
-                                query += $" {ruleField.Name} = '{escapedValue}'";
+                                query += $" {ruleField.Name} = {parameter}";
                             }
                         }
                         
@@ -603,11 +612,11 @@ namespace CEActValidation.Settings.ValidationRules
                         {
                             if (ruleField.IgnoreLeadingZeros)
                             {
-                                query += $" LTRIM({ruleField.Name}, '0') = '{escapedValue.TrimStart('0')}'";
+                                query += $" LTRIM({ruleField.Name}, '0') = {parameter}";
                             }
                             else
                             {
-                                query += $" {ruleField.Name} = '{escapedValue}'";
+                                query += $" {ruleField.Name} = {parameter}";
                             }
                         }
                     }
@@ -620,7 +629,7 @@ namespace CEActValidation.Settings.ValidationRules
             
             if (!query.EndsWith("WHERE"))
             {
-                var result = (db.GetRecordsByQuery(query), isEmptySearchField);
+                var result = (db.GetRecordsByQuery(query, values), isEmptySearchField);
             
                 // If we are passed a record index, ensure that it exists in the search result. We prefer to use the index to find it of multi records
                 // have same name and currency but differ slightly.
@@ -840,8 +849,9 @@ namespace CEActValidation.Settings.ValidationRules
 
         public override void StoreItems()
         {
-            this.Database.DataList = null;
-            this.StoredDatabase = this.Database;
+            // A copy is stored, so the shared database object keeps its data list.
+            this.StoredDatabase = ObjectCopier.Clone(this.Database);
+            this.StoredDatabase.DataList = null;
         }
     
         public override void UnStoreItems()

@@ -58,9 +58,8 @@ namespace CEActValidation.Settings.ValidationRules
                 string strIgnoreChars = pattern.IgnoreChars;
                 foreach (char ch in strIgnoreChars)
                 {
-                    // With IgnoreCase, only the lower-case form of each ignored character is
-                    // removed, so for "A" only "a" is stripped, not "A".
-                    strValue = strValue.Replace(pattern.IgnoreCase ? ch.ToString().ToLower() : ch.ToString(), "");
+                    // With IgnoreCase, both cases of each ignored character are removed.
+                    strValue = strValue.Replace(ch.ToString(), "", pattern.IgnoreCase ? StringComparison.OrdinalIgnoreCase : StringComparison.Ordinal);
                 }
                 // \A and \z anchor the pattern to the whole string, so "12" does not match in
                 // "x123". Without them a partial match would pass.

@@ -67,13 +67,15 @@ namespace CEActExtraction.Settings.ExtractionTypes
         }
 
         /// <summary>
-        /// Runs the query and returns its rows as records
+        /// Runs the query and returns its rows as records; values are the query's parameters @p0, @p1, ...
         /// </summary>
-        public List<LocalDbData> GetRecordsByQuery(string sql)
+        public List<LocalDbData> GetRecordsByQuery(string sql, List<string> values = null)
         {
             using DbConnection connection = OpenConnection();
             using DbCommand command = connection.CreateCommand();
             command.CommandText = sql;
+            for (int i = 0; values != null && i < values.Count; i++)
+                AddParameter(command, "@p" + i, values[i]);
             using DbDataReader reader = command.ExecuteReader();
             resultColumns = Enumerable.Range(0, reader.FieldCount).Select(reader.GetName).ToList();
             var rows = new List<string[]>();
@@ -103,14 +105,19 @@ namespace CEActExtraction.Settings.ExtractionTypes
             using DbConnection connection = OpenConnection();
             using DbCommand command = connection.CreateCommand();
             command.CommandText = "SELECT COUNT(*) FROM " + Prefix + Table + " WHERE " + column + " = @value";
+            AddParameter(command, "@value", value);
+            return Convert.ToInt64(command.ExecuteScalar()) > 0;
+        }
+
+        static void AddParameter(DbCommand command, string name, string value)
+        {
             DbParameter parameter = command.CreateParameter();
-            parameter.ParameterName = "@value";
+            parameter.ParameterName = name;
             parameter.Value = (object)value ?? DBNull.Value;
             // Sent untyped, so PostgreSQL compares it with the column's own type as it does a literal
             if (parameter is NpgsqlParameter npgsqlParameter)
                 npgsqlParameter.NpgsqlDbType = NpgsqlDbType.Unknown;
             command.Parameters.Add(parameter);
-            return Convert.ToInt64(command.ExecuteScalar()) > 0;
         }
     }
 }

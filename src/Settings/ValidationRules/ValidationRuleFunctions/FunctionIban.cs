@@ -26,8 +26,8 @@ namespace CEActValidation.Settings.ValidationRules.ValidationRuleFunctions
             String sourceString = currAlternative.Value.ToUpper();
 
 
-            // Only the first character is checked here; any other character fails further down.
-            if (Regex.IsMatch(sourceString, "^[A-Z0-9]"))
+            // Only letters, digits and spaces can make an IBAN; anything else is not valid.
+            if (Regex.IsMatch(sourceString, "^[A-Z0-9 ]+$"))
             {
                 sourceString = sourceString.Replace(" ", String.Empty);
                 if (sourceString.Length < 4)

@@ -97,12 +97,13 @@ namespace CEActValidation.Settings.ValidationRules.ValidationRuleFunctions
             try
             {
                 if (!Regex.IsMatch(ssn, @"^[0-9]{11}$")) return false;
-                // The check digits are 97 minus the first nine digits mod 97; a leading "0" is
-                // read as a later birth year and gets "2" prefixed before taking ten digits.
-                if (!ssn.StartsWith("0"))
-                    return 97 - int.Parse(ssn.Substring(0, 9)) % 97 == int.Parse(ssn.Substring(9, 2));
+                // The check digits are 97 minus the first nine digits mod 97, or, for a birth year
+                // from 2000 on, with "2" prefixed to them. The year's two digits do not tell the
+                // century, so either passes.
+                if (97 - int.Parse(ssn.Substring(0, 9)) % 97 == int.Parse(ssn.Substring(9, 2)))
+                    return true;
                 else
-                    return 97 - int.Parse(("2" + ssn).Substring(0, 10)) % 97 == int.Parse(ssn.Substring(9, 2));
+                    return 97 - long.Parse("2" + ssn.Substring(0, 9)) % 97 == int.Parse(ssn.Substring(9, 2));
             }
             catch (Exception) { return false; }
         }

@@ -443,8 +443,8 @@ namespace CEActValidation.Settings.ValidationRules.ValidationRuleFunctions
         int i = 0;
         int checkNr = (new int[] { 3, 7, 1, 3, 7, 1, 3, 7 }).Sum(m => GetInt(vat[i++]) * m);
         // The check digit is the distance from the weighted sum up to the next multiple of 10; a
-        // sum of 47 gives 50 − 47 = 3.
-        checkNr = ((checkNr / 10) + 1) * 10 - checkNr;
+        // sum of 47 gives 50 − 47 = 3, and a sum of 50 gives 0.
+        checkNr = (10 - checkNr % 10) % 10;
         if (checkNr == GetInt(vat[8]))
         {
           return "EE" + vat;

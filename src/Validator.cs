@@ -275,7 +275,7 @@ namespace CEActValidation
                             // First throws if a table column has no extraction result. Every
                             // column of an empty-allowed table must therefore exist in the
                             // results.
-                            IExtractionResult res = results.Results.First(p => p.ExtractionField.Name.Equals(rtfld.Name));
+                            IExtractionResult res = results.Results.First(p => p.ExtractionField.Name.Equals(rtfld.Name, StringComparison.InvariantCultureIgnoreCase));
 
                             if (res.Alternatives.Count() != 1 || !String.IsNullOrWhiteSpace(res.Alternatives.First().Value))
                             {
@@ -431,8 +431,9 @@ namespace CEActValidation
             set.GeneralSettings.ConversionFormat = ConversionFormats.Jpg;
             docProcess.Attachments.ForEach(p => p.ClearArchivedMedia());
 
-            foreach (var doc in docProcess.CurrentExportDocuments)
+            foreach (var doc in docProcess.CurrentExportDocuments.Where(p => p.ExtractionResults != null))
             {
+                List<ValidationField> valFields = MappedDocumentValFields(settings, doc);
                 foreach (var res in doc.ExtractionResults.Results)
                 {
                     ILocator? loc = res.ExtractionField.Locator;
@@ -445,7 +446,7 @@ namespace CEActValidation
                     }
                     if (trainLoc != null)
                     {
-                        ValidationField? valField = settings.DocumentValFields.FirstOrDefault(p => p.Name.Equals(res.ExtractionField.Name, StringComparison.InvariantCultureIgnoreCase));
+                        ValidationField? valField = valFields.FirstOrDefault(p => p.Name.Equals(res.ExtractionField.Name, StringComparison.InvariantCultureIgnoreCase));
                         // Training is scheduled only for visible, editable document fields with a
                         // located first alternative. Deferred training is left as it is. Reinforce
                         // is used when an initial template exists, New otherwise.
@@ -478,7 +479,7 @@ namespace CEActValidation
                         // go through conversion.
                         if (Path.GetExtension(med.FileName).StartsWith(".jpeg") && new FileInfo(med.FileName).Length <= 200000)
                         {
-                            validationPages.Add(new ValidationPage(med.FileName, 0));
+                            validationPages = new List<ValidationPage> { new ValidationPage(med.FileName, 0) };
                         }
                         else
                         {
@@ -522,7 +523,10 @@ namespace CEActValidation
 
                 // Zones are erased after the page images have been regenerated, so the erasing
                 // applies to the images the module will show.
-                RemoveZones(doc, settings.DocumentValFields);
+                if (doc.ExtractionResults != null)
+                {
+                    RemoveZones(doc, MappedDocumentValFields(settings, doc));
+                }
             }
 
             // Stored locators, databases, rules and formatters are dropped, and databases are
@@ -615,6 +619,18 @@ namespace CEActValidation
         /// </summary>
         /// <param name="doc">Current document</param>
         /// <param name="valFields">Fields</param>
+        /// <summary>
+        /// The document fields a document is validated with: in a Multi profile those of its mapped
+        /// profile, as in Execute
+        /// </summary>
+        private static List<ValidationField> MappedDocumentValFields(ValidationSettings settings, WorkflowDocument doc)
+        {
+            ValidationSettings? mapped = settings.ProfileType == ValidationProfileTypes.Multi
+                ? settings.ProfileMappings.FirstOrDefault(p => doc.DocumentTypes.Any(q => q.Name.Equals(p.DocumentType, StringComparison.InvariantCultureIgnoreCase)))?.Profile
+                : null;
+            return (mapped ?? settings).DocumentValFields;
+        }
+
         private void RemoveZones(WorkflowDocument doc, List<ValidationField> valFields)
         {
             List<OcrLine> zones = new List<OcrLine>();

@@ -187,6 +187,19 @@ public class DatabaseTests : IDisposable
         Assert.Equal("Oslo", Field(results, "City").Value);
     }
 
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void LookupWithEveryOptionalSearchFieldEmptyFindsNothing(bool relational)
+    {
+        CreateRule(relational);
+        ((ValidationRuleLookupField)rule.Fields[1]).IsSearchOptional = true;
+        var (results, result) = Run("", "", "x");
+
+        Assert.Equal("Value was not found in the database", result.ErrDescription);
+        Assert.Equal("", Field(results, "City").Value);
+    }
+
     [Fact]
     public void DesignerLookupPassesOverAFieldWithoutAResult()
     {

@@ -126,6 +126,22 @@ public class ExecuteTests : IDisposable
     }
 
     [Fact]
+    public void AnEmptyTableIsConfirmedWhenItsColumnNameDiffersInCase()
+    {
+        var single = Profile("Single", new ValidationField { Name = "Qty" });
+        var table = new ValidationFormTable { Name = "Lines", AllowEmptyTable = true };
+        table.Fields.Add(new ValidationFormTableTextbox { Name = "qty" });
+        single.DocumentTemplate.Tabs.Add(new ValidationFormTab { Name = "Lines", Items = { table } });
+        var qty = Field("Qty", "");
+        var batch = new DocumentProcess { Documents = { Document("Order", "order.pdf", 1, qty) } };
+
+        new Validator(new Progress<ProgressMessage>(), 1, CancellationToken.None).Execute(batch, single, new Populator());
+
+        Assert.True(qty.IsValidationConfirmed);
+        Assert.Equal(ActivityStates.ValidationComplete, batch.Process.ActivityState);
+    }
+
+    [Fact]
     public void PartialReleaseWaitsForManualValidationOfTheInvalidDocumentsOnly()
     {
         var main = MultiProfile();

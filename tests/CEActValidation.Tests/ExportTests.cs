@@ -25,10 +25,12 @@ public class ExportTests : IDisposable
     readonly Guid projectId = Guid.NewGuid();
     ValidationRuleRegex rule;
     LocalDatabase database;
+    Func<Guid, ValidationSettings> getProfile;
 
     public void Dispose()
     {
         Global.ExecutingAssembly = oldAssembly;
+        ValidationProfileMapping.GetValidationSettings -= getProfile;
         if (rule != null)
             ValidationRulesCollection.RegexValidationRules.Remove(rule);
         if (database != null)
@@ -36,8 +38,10 @@ public class ExportTests : IDisposable
         Directory.Delete(folder, true);
     }
 
-    [Fact]
-    public void ExecuteExportsInvalidBatchToValidationModule()
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void ExecuteExportsInvalidBatchToValidationModule(bool multi)
     {
         Global.ExecutingAssembly = ExecutingAssembly.Process;
         // The project's scripts (none) compiled and loaded, as the host does before Execute
@@ -78,6 +82,13 @@ public class ExportTests : IDisposable
         };
         settings.DocumentValFields.Add(new ValidationField { Name = "Number", IsVisible = true, ValidationRuleId = rule.Id });
         settings.DocumentValFields.Add(new ValidationField { Name = "Secret", IsVisible = true, IsRemoveZone = true });
+        // A multi profile takes the document's fields, and so its remove zone, from the mapped profile
+        var run = multi ? new ValidationSettings { Name = "ExportProfile", ProjectId = projectId, ProfileType = ValidationProfileTypes.Multi,
+            InvalidValidationAction = InvalidValidationActions.SendToValidationModule, ExportQuality = ValidationExportQuality.Low, ResourceDatabase = database } : settings;
+        getProfile = id => settings;
+        ValidationProfileMapping.GetValidationSettings += getProfile;
+        if (multi)
+            run.ProfileMappings.Add(new ValidationProfileMapping { DocumentType = "Invoice", ProfileId = settings.Id });
 
         var medium = new Medium
         {
@@ -92,16 +103,31 @@ public class ExportTests : IDisposable
         var wfDoc = new WorkflowDocument { StoredName = "scan", Media = { medium }, DocumentTypes = { new DocumentType { Name = "Invoice" } } };
         wfDoc.ExtractionResults.Results.AddRange(new[] { number, secret });
         var batch = new DocumentProcess { ProcessId = 42, ValidationWorkingFolder = work, MsgWorkingFolder = Path.Combine(folder, "msg"), Documents = { wfDoc } };
+        // An unmapped document of two small JPEG files: each file is its own single page
+        string memoFolder = Directory.CreateDirectory(Path.Combine(folder, "memo")).FullName;
+        var memo = new WorkflowDocument { StoredName = "memo", DocumentTypes = { new DocumentType { Name = "Memo" } } };
+        foreach (var name in new[] { "a.jpeg", "b.jpeg" })
+        {
+            File.WriteAllBytes(Path.Combine(memoFolder, name), [0xFF, 0xD8]);
+            memo.Media.Add(new Medium { FileName = Path.Combine(memoFolder, name), PageCount = 1 });
+        }
+        if (multi)
+        {
+            run.AllowUnmappedDocuments = true;
+            batch.Documents.Add(memo);
+        }
         var progress = new ListProgress();
 
-        Assert.True(new Validator(progress, 42, CancellationToken.None).Execute(batch, settings, null!));
+        Assert.True(new Validator(progress, 42, CancellationToken.None).Execute(batch, run, null!));
 
         Assert.Equal("Not a number", number.ErrDescription);
         Assert.Equal(ActivityStates.ValidationComplete, batch.Process.ActivityState);
+        if (multi)
+            Assert.Equal(["a.jpeg", "b.jpeg"], memo.Media.Select(p => Path.GetFileName(p.ValidationPages.Single().FileName)));
         Assert.Equal(ProcessStates.ProcessedCompletedExternal, batch.Process.ProcessState);
         string json = Path.Combine(work, "42.json");
         Assert.Equal(json, batch.Process.ExternalProcessObjectPath);
-        Assert.Equal(settings.Id, batch.ExternalActivitySettingsId);
+        Assert.Equal(run.Id, batch.ExternalActivitySettingsId);
         Assert.Contains(progress.Messages, p => p.ProgressType == ProgressTypes.Warning && p.Message.Contains("ExportProfile"));
 
         // Page images with thumbnails beside the PDF; page 1 has its zone erased.
@@ -132,11 +158,11 @@ public class ExportTests : IDisposable
         Assert.Equal("Yes", batch.Translations["EN"].Values["Yes"]);
 
         // The process file reads back, each document written once.
-        Assert.Single(JObject.Parse(File.ReadAllText(json)).Descendants().OfType<JProperty>(), p => p.Name == "StoredName");
+        Assert.Equal(batch.Documents.Count, JObject.Parse(File.ReadAllText(json)).Descendants().OfType<JProperty>().Count(p => p.Name == "StoredName"));
         var read = JsonConvert.DeserializeObject<DocumentProcess>(File.ReadAllText(json), new JsonSerializerSettings { TypeNameHandling = TypeNameHandling.Auto });
         Assert.Equal(42, read.StoredProcessId);
         Assert.Equal("Oui", read.Translations["FR"].Values["Yes"]);
-        Medium readMedium = read.Documents.Single().Media.Single();
+        Medium readMedium = read.Documents[0].Media.Single();
         Assert.Equal(medium.ValidationPages.Select(p => p.FileName), readMedium.ValidationPages.Select(p => p.FileName));
         Assert.Equal(medium.OcrResultsExportFile, readMedium.OcrResultsExportFile);
         Assert.Equal("ABC", read.Documents[0].ExtractionResults.Results[0].Value);

@@ -83,6 +83,7 @@ public class RuleTests
     [InlineData("12-34", false, true)]
     [InlineData("ab 12", false, true)]
     [InlineData("x1234", false, false)]
+    [InlineData("xEUR", false, false)]
     [InlineData("", true, true)]
     [InlineData("  ", false, false)]
     public void RegexRule(string value, bool allowEmpty, bool valid)
@@ -90,7 +91,7 @@ public class RuleTests
         var rule = new ValidationRuleRegex(true) { AllowEmptyField = allowEmpty };
         rule.Patterns[0].SearchPattern = "[0-9]{4}";
         rule.Patterns[0].IgnoreChars = "-";
-        rule.Patterns.Add(new Pattern(true) { SearchPattern = "[A-Z]{2}[0-9]{2}", IgnoreCase = true, IgnoreSpaces = true });
+        rule.Patterns.Add(new Pattern(true) { SearchPattern = "[A-Z]{2}[0-9]{2}|EUR", IgnoreCase = true, IgnoreSpaces = true });
         var res = RunOne(rule, value);
         Assert.Equal(valid, res.valid);
         Assert.Equal(valid ? null : "Field does not match any of the given formats", res.err);
@@ -200,6 +201,7 @@ public class RuleTests
     [InlineData("maybe", true, false, false, "maybe", null)]
     [InlineData("maybe", false, false, true, "maybe", null)]
     [InlineData("", true, true, true, "", "")]
+    [InlineData(null, true, true, true, "", "")]
     [InlineData("", true, false, false, "", null)]
     public void FixedListRule(string value, bool restricted, bool allowEmpty, bool valid, string after, string display)
     {
@@ -264,8 +266,9 @@ public class RuleTests
         Assert.Equal([true, true, false], f.Alternatives.Select(p => p.IsValidationRuleValid == true));
         Assert.Equal(["", "A1", "B2"], list.ValuesList.Select(p => p.Value));
 
+        // A batch field is validated with no document
         list.FieldName = "BatchCodes";
-        Assert.True(Run(rule, Field("F", "z9"), doc, batch).IsValidAll);
+        Assert.True(rule.Execute(null, Field("F", "z9"), 1, progress, CancellationToken.None, SrcApplications.Validation, batch).IsValidAll);
 
         list.FieldName = "Missing";
         Assert.Throws<Exception>(() => Run(rule, Field("F", "x"), doc, batch));

@@ -25,6 +25,8 @@ namespace CEActValidation.Settings.ValidationRules
             // Values are rebuilt on every call, so a Field list follows the current document,
             // while Dict and Fixed lists keep what they built the first time.
             List<ValidationListItem> list = ListTypeObject.GenerateValues(doc, docProcess, AllowEmptyField);
+            // A field without a value is matched as an empty one
+            currAlternative.Value ??= "";
             // The display value is matched first, ignoring case; the stored value is the last
             // thing tried.
             ValidationListItem item = list.FirstOrDefault(p => p.DisplayValue.Equals(currAlternative.DisplayValue, StringComparison.InvariantCultureIgnoreCase));
@@ -413,8 +415,8 @@ namespace CEActValidation.Settings.ValidationRules
         public override List<ValidationListItem> GenerateValues(WorkflowDocument doc, IDocumentProcess docProcess, bool allowEmpty)
         {
             // The current document's fields are searched first, then the process's, with the name
-            // matched ignoring case.
-            var f = doc.ExtractionResults.Results.FirstOrDefault(p => p.ExtractionField.Name.Equals(FieldName, StringComparison.InvariantCultureIgnoreCase));
+            // matched ignoring case. Batch fields are validated with no document.
+            var f = doc?.ExtractionResults.Results.FirstOrDefault(p => p.ExtractionField.Name.Equals(FieldName, StringComparison.InvariantCultureIgnoreCase));
             if (f == null && docProcess != null)
                 f = docProcess.ExtractionResults.Results.FirstOrDefault(p => p.ExtractionField.Name.Equals(FieldName, StringComparison.InvariantCultureIgnoreCase));
             if (f == null)

@@ -516,6 +516,12 @@ namespace CEActValidation.Settings.ValidationRules
                 }
             }
 
+            // Without a value to search on nothing is found, as in SearchRelationalDb
+            if (searchDict.Count == 0)
+            {
+                return (resultData, isEmptySearchField);
+            }
+
             var result = (db.GetRecordsByQuery(searchDict), isEmptySearchField);
             
             // If we are passed a record index, ensure that it exists in the search result. We prefer to use the index to find it of multi records

@@ -61,9 +61,9 @@ namespace CEActValidation.Settings.ValidationRules
                     // With IgnoreCase, both cases of each ignored character are removed.
                     strValue = strValue.Replace(ch.ToString(), "", pattern.IgnoreCase ? StringComparison.OrdinalIgnoreCase : StringComparison.Ordinal);
                 }
-                // \A and \z anchor the pattern to the whole string, so "12" does not match in
-                // "x123". Without them a partial match would pass.
-                if (Regex.IsMatch(strValue, @"\A" + pattern.SearchPattern + @"\z",
+                // \A and \z anchor the whole pattern, alternatives included, to the whole string,
+                // so "12" does not match in "x123". Without them a partial match would pass.
+                if (Regex.IsMatch(strValue, @"\A(?:" + pattern.SearchPattern + @")\z",
                             pattern.IgnoreCase ? RegexOptions.IgnoreCase : RegexOptions.None))
                 { result = true; break; }
             }

@@ -83,9 +83,10 @@ namespace CEActValidation.Settings
                 if (!value.Equals(new Guid()))
                     this.validationRuleId = value;
 
-                // Any assignment, even an empty id, clears the mapped sub-field id, so the mapping
-                // never outlives a change of rule.
-                this.ValidationRuleField = null;
+                // The mapped sub-field id is cleared when the rule now set has no such sub-field,
+                // so the mapping never outlives a change of rule but stays with a pasted copy.
+                if (this.ValidationRuleField == null)
+                    this.validationRuleFieldId = new Guid();
             }
         }
         public ValidationRuleBase ValidationRule
@@ -131,9 +132,9 @@ namespace CEActValidation.Settings
                 if (!value.Equals(new Guid()))
                     this.validationRuleId2 = value;
 
-                // Same rule as the first rule: any assignment clears the second mapped sub-field
-                // id.
-                this.ValidationRuleField2 = null;
+                // Same rule as the first rule for the second mapped sub-field id.
+                if (this.ValidationRuleField2 == null)
+                    this.validationRuleFieldId2 = new Guid();
             }
         }
         public ValidationRuleBase ValidationRule2
@@ -505,8 +506,7 @@ namespace CEActValidation.Settings
                 {
                     case RulePasteLogic.AddNew:
                         ValidationRulesCollection.AddItemGlobal(this.StoredValidationRule, false);
-                        // Repointing the rule id also clears the mapped sub-field id through the
-                        // setter.
+                        // Repointing the rule id keeps the mapped sub-field, which the copy holds.
                         this.ValidationRuleId = this.StoredValidationRule.Id;
                         break;
                     case RulePasteLogic.AddNewSameParents:

@@ -40,6 +40,7 @@ public class FormatterTests
     [InlineData("{LEFT({RIGHT(4)},2)}", "21241505", "15")]
     [InlineData("{MID(3,2)}-{MID(7)}", "21241505", "24-05")]
     [InlineData("NR{LEADINGZERO(6)}", "42", "NR000042")]
+    [InlineData("{LEADINGZERO(12)}", "5000123456", "005000123456")]
     [InlineData("{UCASE()}/{LCASE(AB)}/{NCASE()}", "ab cd", "AB CD/ab/Ab Cd")]
     [InlineData("{LEFT(9)}", "abc", "abc")]
     public void SimpleFormatterOutputFormat(string outputFormat, string value, string expected)
@@ -89,6 +90,7 @@ public class FormatterTests
     [Theory]
     [InlineData("4-5-2016", "04/05/2016")]
     [InlineData("2016.05.04", "04/05/2016")]
+    [InlineData("6 3, 2016", "06/03/2016")]
     [InlineData("4.5.39", "04/05/2039")]
     [InlineData("4.5.40", "04/05/1940")]
     [InlineData("4-5-2200", null)]

@@ -249,6 +249,24 @@ public class SettingsTests : IDisposable
     }
 
     [Fact]
+    public void FieldPastedIntoAnotherProjectKeepsItsInvoiceColumn()
+    {
+        var invoice = new ValidationRuleInvoice { Name = "Invoice" };
+        ValidationRulesCollection.InvoiceValidationRules.Add(invoice);
+        var field = new ValidationField { Name = "Total", ValidationRuleId = invoice.Id, ValidationRuleFieldId = invoice.Fields[16].Id };
+        field.StoreItems();
+        var clipboard = ObjectCopier.Clone(field);
+        field.UnStoreItems();
+
+        ClearStatics();
+        clipboard.UpdateFromStored(RulePasteLogic.AddNew);
+        clipboard.UnStoreItems();
+
+        Assert.NotEqual(invoice.Id, clipboard.ValidationRuleId);
+        Assert.Equal("Total", clipboard.ValidationRuleField?.Name);
+    }
+
+    [Fact]
     public void ProfileValidateReportsComboboxWithoutListRuleMissingSubprofileAndSubprofileWithOtherCloseLogic()
     {
         var regex = Regex("Digits", ".");

@@ -78,14 +78,14 @@ namespace CEActValidation.Settings.FieldFormatters
         //one or two decimals
         intermediate = intermediate.Replace(".", "");
         // The digits are read as one number, sign included, and divided: "-0.50" gives -50 / 100.
-        amount = decimal.Parse(intermediate) / (decimals == 1 ? 10 : 100);
+        amount = decimal.Parse(intermediate, System.Globalization.CultureInfo.InvariantCulture) / (decimals == 1 ? 10 : 100);
       }
       else if (AllowThreeDecimals && intermediate.LastIndexOf(".") == intermediate.Length - 4 && intermediate.Length > 3)
       {
         //three decimals
         intermediate = intermediate.Replace(".", "");
         // Same as the two-decimal case with 1000 as divisor. "1.234" gives 1234 / 1000 = 1.234.
-        amount = decimal.Parse(intermediate) / 1000;
+        amount = decimal.Parse(intermediate, System.Globalization.CultureInfo.InvariantCulture) / 1000;
       }
       else
       {
@@ -104,9 +104,9 @@ namespace CEActValidation.Settings.FieldFormatters
       }
       // Math.Round defaults to round-half-to-even, so 2.345 with 2 decimals gives 2.34.
       var outp = Math.Round(amount, OutputDecimalCount);//round to the output decimal count
-      // "F" formatting uses the current culture's decimal separator. Both comma and point are
-      // mapped to OutputDecimalSign, so the result does not depend on the culture.
-      return outp.ToString("F" + OutputDecimalCount).Replace(",", OutputDecimalSign).Replace(".", OutputDecimalSign);
+      // "F" formatting in the invariant culture gives a point and a plain hyphen, whatever the
+      // machine's culture; the point is mapped to OutputDecimalSign.
+      return outp.ToString("F" + OutputDecimalCount, System.Globalization.CultureInfo.InvariantCulture).Replace(",", OutputDecimalSign).Replace(".", OutputDecimalSign);
     }
     public override System.Xml.XmlElement SaveToXml(System.Xml.XmlDocument xml)
     {

@@ -145,7 +145,7 @@ namespace CEActValidation.Settings.FieldFormatters
           value = value.Replace(parts[0].ToLower(), parts[1].ToLower());
         }
       }
-      var sep2 = new[] { ".", "-", "/", " " };
+      var sep2 = new[] { ".", "-", "/", " ", "," };
       var dateParts = value.Split(sep2, StringSplitOptions.RemoveEmptyEntries);//get seperate parts of the full value
       var val = "";
       // Single-digit parts are padded so fixed-width layouts line up. "4-5-2016" gives "04052016".

@@ -161,7 +161,7 @@ namespace CEActValidation.Settings.FieldFormatters
 									throw new Exception("LEADINGZERO count must be greater than 0");
 								// Pads a numeric value with zeros: value "42" with LEADINGZERO(5)
 								// gives "00042". A non-numeric value throws on parse.
-								pattern = pattern.Replace(innerPattern, int.Parse(value).ToString("D" + result1.ToString()));
+								pattern = pattern.Replace(innerPattern, long.Parse(value).ToString("D" + result1.ToString()));
 								break;
 							}
 							string[] strArray1 = oper.Split(new string[1]{ "," }, StringSplitOptions.RemoveEmptyEntries);
@@ -169,7 +169,7 @@ namespace CEActValidation.Settings.FieldFormatters
 							if (result2 <= 0)
 								throw new Exception("LEADINZERO count must be greater than 0");
 							string str3 = strArray1[0].Replace("LEADINGZERO(", "");
-							pattern = pattern.Replace(innerPattern, int.Parse(str3).ToString("D" + result2.ToString()));
+							pattern = pattern.Replace(innerPattern, long.Parse(str3).ToString("D" + result2.ToString()));
 							break;
 						case "LEF":
 							if (!oper.Contains(","))

@@ -80,14 +80,7 @@ namespace CEActValidation
             foreach (WorkflowDocument doc in docProcess.CurrentExportDocuments.Where(p => p.ExtractionResults != null))
             {
                 this.progress.Report(new ProgressMessage($"-- Validating document ({docActual} of {docCount}) : {Path.GetFileName(doc.Media.FirstOrDefault().FileName)}", this.processId, ProgressTypes.DEBUG));
-                ValidationSettings? curSettings = settings;
-                if (settings.ProfileType == Settings.ValidationProfileTypes.Multi)
-                {
-                    // In a Multi profile, the first mapping whose DocumentType matches any type of
-                    // the document wins, compared without case. If nothing matches, curSettings is
-                    // null and the document counts as unmapped.
-                    curSettings = settings.ProfileMappings.FirstOrDefault(p => doc.DocumentTypes.Any(q => q.Name.Equals(p.DocumentType, StringComparison.InvariantCultureIgnoreCase)))?.Profile;
-                }
+                ValidationSettings? curSettings = DocumentSettings(settings, doc);
 
                 if (curSettings != null)
                 {
@@ -433,7 +426,7 @@ namespace CEActValidation
 
             foreach (var doc in docProcess.CurrentExportDocuments.Where(p => p.ExtractionResults != null))
             {
-                List<ValidationField> valFields = MappedDocumentValFields(settings, doc);
+                List<ValidationField> valFields = (DocumentSettings(settings, doc) ?? settings).DocumentValFields;
                 foreach (var res in doc.ExtractionResults.Results)
                 {
                     ILocator? loc = res.ExtractionField.Locator;
@@ -525,7 +518,7 @@ namespace CEActValidation
                 // applies to the images the module will show.
                 if (doc.ExtractionResults != null)
                 {
-                    RemoveZones(doc, MappedDocumentValFields(settings, doc));
+                    RemoveZones(doc, (DocumentSettings(settings, doc) ?? settings).DocumentValFields);
                 }
             }
 
@@ -620,15 +613,17 @@ namespace CEActValidation
         /// <param name="doc">Current document</param>
         /// <param name="valFields">Fields</param>
         /// <summary>
-        /// The document fields a document is validated with: in a Multi profile those of its mapped
-        /// profile, as in Execute
+        /// The profile a document is validated with. In a Multi profile, the first mapping whose
+        /// DocumentType matches any type of the document wins, compared without case. If nothing
+        /// matches, this is null and the document counts as unmapped.
         /// </summary>
-        private static List<ValidationField> MappedDocumentValFields(ValidationSettings settings, WorkflowDocument doc)
+        private static ValidationSettings? DocumentSettings(ValidationSettings settings, WorkflowDocument doc)
         {
-            ValidationSettings? mapped = settings.ProfileType == ValidationProfileTypes.Multi
-                ? settings.ProfileMappings.FirstOrDefault(p => doc.DocumentTypes.Any(q => q.Name.Equals(p.DocumentType, StringComparison.InvariantCultureIgnoreCase)))?.Profile
-                : null;
-            return (mapped ?? settings).DocumentValFields;
+            if (settings.ProfileType != ValidationProfileTypes.Multi)
+            {
+                return settings;
+            }
+            return settings.ProfileMappings.FirstOrDefault(p => doc.DocumentTypes.Any(q => q.Name.Equals(p.DocumentType, StringComparison.InvariantCultureIgnoreCase)))?.Profile;
         }
 
         private void RemoveZones(WorkflowDocument doc, List<ValidationField> valFields)

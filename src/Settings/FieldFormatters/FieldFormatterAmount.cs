@@ -106,7 +106,7 @@ namespace CEActValidation.Settings.FieldFormatters
       var outp = Math.Round(amount, OutputDecimalCount);//round to the output decimal count
       // "F" formatting in the invariant culture gives a point and a plain hyphen, whatever the
       // machine's culture; the point is mapped to OutputDecimalSign.
-      return outp.ToString("F" + OutputDecimalCount, System.Globalization.CultureInfo.InvariantCulture).Replace(",", OutputDecimalSign).Replace(".", OutputDecimalSign);
+      return outp.ToString("F" + OutputDecimalCount, System.Globalization.CultureInfo.InvariantCulture).Replace(".", OutputDecimalSign);
     }
     public override System.Xml.XmlElement SaveToXml(System.Xml.XmlDocument xml)
     {

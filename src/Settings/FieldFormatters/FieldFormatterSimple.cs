@@ -64,8 +64,8 @@ namespace CEActValidation.Settings.FieldFormatters
 			{
 				// Only two-character entries are used: "ab" turns every 'a' into 'b'. Other
 				// lengths are skipped here, though Validate reports them.
-				foreach (string p in this.ReplaceChars.Where<string>((Func<string, bool>) (p => p.Length == 2)))
-					value = value.Replace(p[0], p[1]);
+				foreach (string pair in this.ReplaceChars.Where(p => p.Length == 2))
+					value = value.Replace(pair[0], pair[1]);
 			}
 			return this.ParseOutput(this.OutputFormat, value);
 		}
@@ -86,22 +86,22 @@ namespace CEActValidation.Settings.FieldFormatters
 			do
 			{
 				int startIndex = pattern.IndexOf("{");
-				int num1 = 0;
-				int num2 = 1;
-				int num3 = 0;
+				int endIndex = 0;
+				int openCount = 1;
+				int closeCount = 0;
 				// Finds the '}' that closes the first '{' by counting opens against closes.
-				for (int index = startIndex + 1; index < pattern.Length && num1 == 0; ++index)
+				for (int index = startIndex + 1; index < pattern.Length && endIndex == 0; ++index)
 				{
 					switch (pattern[index])
 					{
 						case '{':
-							++num2;
+							++openCount;
 							continue;
 						case '}':
-							++num3;
-							if (num3 == num2)
+							++closeCount;
+							if (closeCount == openCount)
 							{
-								num1 = index;
+								endIndex = index;
 								continue;
 							}
 							continue;
@@ -109,27 +109,27 @@ namespace CEActValidation.Settings.FieldFormatters
 							continue;
 					}
 				}
-				string innerPattern = pattern.Substring(startIndex, num1 + 1 - startIndex);
+				string innerPattern = pattern.Substring(startIndex, endIndex + 1 - startIndex);
 				// More than one '}' means a nested group; it is resolved recursively and its text
 				// replaced in the pattern before the loop continues.
-				if (((IEnumerable<char>) innerPattern).Count<char>((Func<char, bool>) (p => p == '}')) > 1)
+				if (innerPattern.Count(p => p == '}') > 1)
 				{
-					int num4 = innerPattern.IndexOf("{", 1);
-					int num5 = 1;
-					int num6 = 0;
-					int num7 = 0;
-					for (int index = num4 + 1; index < innerPattern.Length && num7 == 0; ++index)
+					int nestedStart = innerPattern.IndexOf("{", 1);
+					int nestedOpenCount = 1;
+					int nestedCloseCount = 0;
+					int nestedEnd = 0;
+					for (int index = nestedStart + 1; index < innerPattern.Length && nestedEnd == 0; ++index)
 					{
 						switch (innerPattern[index])
 						{
 							case '{':
-								++num5;
+								++nestedOpenCount;
 								continue;
 							case '}':
-								++num6;
-								if (num6 == num5)
+								++nestedCloseCount;
+								if (nestedCloseCount == nestedOpenCount)
 								{
-									num7 = index;
+									nestedEnd = index;
 									continue;
 								}
 								continue;
@@ -137,17 +137,17 @@ namespace CEActValidation.Settings.FieldFormatters
 								continue;
 						}
 					}
-					string pattern1 = innerPattern.Substring(num4, num7 + 1 - num4);
-					pattern = pattern.Replace(pattern1, this.ParseOutput(pattern1, value));
+					string nestedPattern = innerPattern.Substring(nestedStart, nestedEnd + 1 - nestedStart);
+					pattern = pattern.Replace(nestedPattern, this.ParseOutput(nestedPattern, value));
 				}
 				else
 				{
 					// Strips braces and ')' so "{LEFT(3)}" becomes "LEFT(3"; the first three
 					// letters pick the function.
 					string oper = innerPattern.Replace(")", "").Replace("}", "").Replace("{", "");
-					int result1;
-					string str1;
-					string str2;
+					int padWidth;
+					string titleText;
+					string upperText;
 					switch (oper.Substring(0, 3))
 					{
 						case "LEA":
@@ -156,20 +156,20 @@ namespace CEActValidation.Settings.FieldFormatters
 							// already substituted.
 							if (!oper.Contains(","))
 							{
-								result1 = int.Parse(oper.Replace("LEADINGZERO(", ""));
-								if (result1 <= 0)
+								padWidth = int.Parse(oper.Replace("LEADINGZERO(", ""));
+								if (padWidth <= 0)
 									throw new Exception("LEADINGZERO count must be greater than 0");
 								// Pads a numeric value with zeros: value "42" with LEADINGZERO(5)
 								// gives "00042". A non-numeric value throws on parse.
-								pattern = pattern.Replace(innerPattern, long.Parse(value).ToString("D" + result1.ToString()));
+								pattern = pattern.Replace(innerPattern, long.Parse(value).ToString("D" + padWidth.ToString()));
 								break;
 							}
-							string[] strArray1 = oper.Split(new string[1]{ "," }, StringSplitOptions.RemoveEmptyEntries);
-							int result2 = int.Parse(strArray1[1].Trim());
-							if (result2 <= 0)
+							string[] leadingZeroArgs = oper.Split(new[] { "," }, StringSplitOptions.RemoveEmptyEntries);
+							int padArgWidth = int.Parse(leadingZeroArgs[1].Trim());
+							if (padArgWidth <= 0)
 								throw new Exception("LEADINZERO count must be greater than 0");
-							string str3 = strArray1[0].Replace("LEADINGZERO(", "");
-							pattern = pattern.Replace(innerPattern, long.Parse(str3).ToString("D" + result2.ToString()));
+							string numberText = leadingZeroArgs[0].Replace("LEADINGZERO(", "");
+							pattern = pattern.Replace(innerPattern, long.Parse(numberText).ToString("D" + padArgWidth.ToString()));
 							break;
 						case "LEF":
 							if (!oper.Contains(","))
@@ -182,64 +182,64 @@ namespace CEActValidation.Settings.FieldFormatters
 								pattern = pattern.Replace(innerPattern, length > value.Length ? value : value.Substring(0, length));
 								break;
 							}
-							string[] strArray2 = oper.Split(new string[1]{ "," }, StringSplitOptions.RemoveEmptyEntries);
-							string str4 = strArray2[0].Replace("LEFT(", "");
-							int length1 = int.Parse(strArray2[1].Trim());
-							if (length1 <= 0)
+							string[] leftArgs = oper.Split(new[] { "," }, StringSplitOptions.RemoveEmptyEntries);
+							string leftText = leftArgs[0].Replace("LEFT(", "");
+							int leftArgLength = int.Parse(leftArgs[1].Trim());
+							if (leftArgLength <= 0)
 								throw new Exception("LEFT index must be greater than 0");
-							pattern = pattern.Replace(innerPattern, length1 > str4.Length ? str4 : str4.Substring(0, length1));
+							pattern = pattern.Replace(innerPattern, leftArgLength > leftText.Length ? leftText : leftText.Substring(0, leftArgLength));
 							break;
 						case "RIG":
 							if (!oper.Contains(","))
 							{
-								int num8 = int.Parse(oper.Replace("RIGHT(", ""));
-								if (num8 <= 0)
+								int rightLength = int.Parse(oper.Replace("RIGHT(", ""));
+								if (rightLength <= 0)
 									throw new Exception("RIGHT index must be greater than 0");
-								pattern = pattern.Replace(innerPattern, num8 > value.Length ? value : value.Substring(value.Length - num8));
+								pattern = pattern.Replace(innerPattern, rightLength > value.Length ? value : value.Substring(value.Length - rightLength));
 								break;
 							}
-							string[] strArray3 = oper.Split(new string[1]{ "," }, StringSplitOptions.RemoveEmptyEntries);
-							string str5 = strArray3[0].Replace("RIGHT(", "");
-							int num9 = int.Parse(strArray3[1].Trim());
-							if (num9 <= 0)
+							string[] rightArgs = oper.Split(new[] { "," }, StringSplitOptions.RemoveEmptyEntries);
+							string rightText = rightArgs[0].Replace("RIGHT(", "");
+							int rightArgLength = int.Parse(rightArgs[1].Trim());
+							if (rightArgLength <= 0)
 								throw new Exception("RIGHT index must be greater than 0");
-							pattern = pattern.Replace(innerPattern, num9 > str5.Length ? str5 : str5.Substring(str5.Length - num9));
+							pattern = pattern.Replace(innerPattern, rightArgLength > rightText.Length ? rightText : rightText.Substring(rightText.Length - rightArgLength));
 							break;
 						case "MID":
 							if (!oper.Contains(","))
 							{
 								// MID is 1-based: MID(3) on "21241505" gives "241505".
-								int startIndex1 = int.Parse(oper.Replace("MID(", "")) - 1;
-								if (startIndex1 < 0)
+								int midStart = int.Parse(oper.Replace("MID(", "")) - 1;
+								if (midStart < 0)
 									throw new Exception("MID index must be greater than 0");
-								pattern = pattern.Replace(innerPattern, startIndex1 > value.Length ? "" : value.Substring(startIndex1));
+								pattern = pattern.Replace(innerPattern, midStart > value.Length ? "" : value.Substring(midStart));
 								break;
 							}
-							string[] strArray4 = oper.Split(new string[1]{ "," }, StringSplitOptions.RemoveEmptyEntries);
-							int startIndex2 = int.Parse(strArray4[0].Replace("MID(", "").Trim()) - 1;
-							if (startIndex2 < 0)
+							string[] midArgs = oper.Split(new[] { "," }, StringSplitOptions.RemoveEmptyEntries);
+							int midArgStart = int.Parse(midArgs[0].Replace("MID(", "").Trim()) - 1;
+							if (midArgStart < 0)
 								throw new Exception("MID start index must be greater than 0");
-							int length2 = int.Parse(strArray4[1].Trim());
-							if (length2 <= 0)
+							int midArgLength = int.Parse(midArgs[1].Trim());
+							if (midArgLength <= 0)
 								throw new Exception("MID length must be greater than 0");
 							// MID(3,2) on "21241505" gives "24"; a length past the end is cut to
 							// the rest of the string.
-							pattern = pattern.Replace(innerPattern, startIndex2 > value.Length ? "" : (length2 > value.Length - startIndex2 ? value.Substring(startIndex2) : value.Substring(startIndex2, length2)));
+							pattern = pattern.Replace(innerPattern, midArgStart > value.Length ? "" : (midArgLength > value.Length - midArgStart ? value.Substring(midArgStart) : value.Substring(midArgStart, midArgLength)));
 							break;
 						case "LCA":
-							string str6 = oper.Replace("LCASE(", "");
+							string lowerText = oper.Replace("LCASE(", "");
 							// With no argument the case change applies to the whole value.
-							pattern = pattern.Replace(innerPattern, string.IsNullOrWhiteSpace(str6) ? value.ToLower() : str6.ToLower());
+							pattern = pattern.Replace(innerPattern, string.IsNullOrWhiteSpace(lowerText) ? value.ToLower() : lowerText.ToLower());
 							break;
 						case "NCA":
-							str1 = oper.Replace("NCASE(", "");
+							titleText = oper.Replace("NCASE(", "");
 							// Title case uses the current culture, so results can differ between
 							// machines.
-							pattern = pattern.Replace(innerPattern, string.IsNullOrWhiteSpace(str1) ? System.Globalization.CultureInfo.CurrentCulture.TextInfo.ToTitleCase(value) : System.Globalization.CultureInfo.CurrentCulture.TextInfo.ToTitleCase(str1));
+							pattern = pattern.Replace(innerPattern, string.IsNullOrWhiteSpace(titleText) ? System.Globalization.CultureInfo.CurrentCulture.TextInfo.ToTitleCase(value) : System.Globalization.CultureInfo.CurrentCulture.TextInfo.ToTitleCase(titleText));
 							break;
 						case "UCA":
-							str2 = oper.Replace("UCASE(", "");
-							pattern = pattern.Replace(innerPattern, string.IsNullOrWhiteSpace(str2) ? value.ToUpper() : str2.ToUpper());
+							upperText = oper.Replace("UCASE(", "");
+							pattern = pattern.Replace(innerPattern, string.IsNullOrWhiteSpace(upperText) ? value.ToUpper() : upperText.ToUpper());
 							break;
 						default:
 							// An unknown function name fails the whole pattern; Validate turns

@@ -58,8 +58,7 @@ namespace CEActValidation.Settings.FieldFormatters
     /// </summary>
     public virtual List<ValidateResult> Validate()
     {
-      var res = new List<ValidateResult>();
-      return res;
+      return new List<ValidateResult>();
     }
     /// <summary>
     /// Returns a formatted output for a specific input value for one extraction result

@@ -97,15 +97,15 @@ namespace CEActValidation.Settings.FieldFormatters
         throw new Exception("Script formatter " + Name + " has no corresponding class in scripting solution");
       }
       // The script class must derive from FieldFormatterScriptBase, or this cast throws.
-      var obj = (FieldFormatterScriptBase)Activator.CreateInstance(t);
-      (obj).LogInfo = logInfo;
-      (obj).LogMsg = logMsg;
-      (obj).CancellationToken = ct;
-      (obj).SourceApplication = source;
+      var scriptFormatter = (FieldFormatterScriptBase)Activator.CreateInstance(t);
+      scriptFormatter.LogInfo = logInfo;
+      scriptFormatter.LogMsg = logMsg;
+      scriptFormatter.CancellationToken = ct;
+      scriptFormatter.SourceApplication = source;
       FieldFormatterResult res = null;
       try
       {
-        res = obj.FormatField(value);
+        res = scriptFormatter.FormatField(value);
       }
       catch (Exception)
       {
@@ -121,8 +121,7 @@ namespace CEActValidation.Settings.FieldFormatters
     }
     public override System.Xml.XmlElement SaveToXml(System.Xml.XmlDocument xml)
     {
-      var res = base.SaveToXml(xml);
-      return res;
+      return base.SaveToXml(xml);
     }
     public override ISettingsObject LoadFromXml(System.Xml.XmlNode xnMain, bool optional)
     {

@@ -107,7 +107,7 @@ namespace CEActValidation.Settings
             // cast below gives null.
             foreach (PropertyInfo prop in properties.Where(p => !p.Name.StartsWith("All")))
             {
-                bool hasAnonItems = false;
+                bool typeResolved = false;
                 var items = prop.GetValue(null, null) as List<FieldFormatters.FieldFormatterBase>;
                 // The main project starts from empty lists; an external project adds to whatever
                 // the main project already loaded.
@@ -135,10 +135,10 @@ namespace CEActValidation.Settings
                             type = Type.GetType(node.FirstChild.Name);
                         }
                         // An unresolved type leaves the list as it is and raises no error, because
-                        // hasAnonItems stays false.
+                        // typeResolved stays false.
                         if (type != null)
                         {
-                            hasAnonItems = true;
+                            typeResolved = true;
 
                             foreach (XmlNode itemNode in xnMain.SelectNodes(string.Format("{0}/{1}/{2}", masterNode, prop.Name, type.FullName)))
                             {
@@ -159,7 +159,7 @@ namespace CEActValidation.Settings
                     }
                     // A node with a type that could be resolved but yielded no items counts as a
                     // failed load.
-                    if (!items.Any() & hasAnonItems)
+                    if (!items.Any() & typeResolved)
                     {
                         throw new Exception(masterNode + " list was not filled correctly");
                     }
@@ -361,19 +361,19 @@ namespace CEActValidation.Settings
             return AllItems.Select(p => (IFieldFormatter)p).ToList();
         }
 
-        private static void FormatterReplaceItemGlobal(IFieldFormatter obj)
+        private static void FormatterReplaceItemGlobal(IFieldFormatter formatter)
         {
-            ReplaceItemGlobal(obj as FieldFormatters.FieldFormatterBase);
+            ReplaceItemGlobal(formatter as FieldFormatters.FieldFormatterBase);
         }
 
-        private static void FormatterAddItemGlobal(IFieldFormatter arg1, bool arg2)
+        private static void FormatterAddItemGlobal(IFieldFormatter formatter, bool duplicateIfExists)
         {
-            AddItemGlobal(arg1 as FieldFormatters.FieldFormatterBase, arg2);
+            AddItemGlobal(formatter as FieldFormatters.FieldFormatterBase, duplicateIfExists);
         }
 
-        private static IFieldFormatter GetFieldFormatter(Guid arg)
+        private static IFieldFormatter GetFieldFormatter(Guid id)
         {
-            return AllItems.FirstOrDefault(p => p.Id.Equals(arg));
+            return AllItems.FirstOrDefault(p => p.Id.Equals(id));
         }
 
         public static void ReplaceIdGlobal(Guid oldId, Guid newId)

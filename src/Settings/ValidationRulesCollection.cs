@@ -200,7 +200,7 @@ namespace CEActValidation.Settings
 
             // Returns a clone, so edits to the copy do not touch the stored rule. First throws
             // when no rule has the id.
-            return ObjectCopier.Clone<ValidationRuleBase>(items.First(a => a.Id == id));
+            return ObjectCopier.Clone(items.First(a => a.Id == id));
         }
 
         /// <summary>
@@ -312,9 +312,7 @@ namespace CEActValidation.Settings
         /// <returns></returns>
         public static List<ValidateResult> Validate(List<Guid> parentIds)
         {
-            List<ValidateResult> listValidateResults = new List<ValidateResult>();
-
-            return listValidateResults;
+            return new List<ValidateResult>();
         }
 
         /// <summary>
@@ -536,19 +534,19 @@ namespace CEActValidation.Settings
             return AllItems.FirstOrDefault(p => p.Name.Equals(name, StringComparison.InvariantCultureIgnoreCase));
         }
 
-        static void ValidationRuleReplaceItemGlobal(IValidationRule obj)
+        static void ValidationRuleReplaceItemGlobal(IValidationRule rule)
         {
-            ValidationRulesCollection.ReplaceItemGlobal(obj as ValidationRuleBase);
+            ValidationRulesCollection.ReplaceItemGlobal(rule as ValidationRuleBase);
         }
 
-        static void ValidationRuleAddItemGlobal(IValidationRule arg1, bool arg2)
+        static void ValidationRuleAddItemGlobal(IValidationRule rule, bool duplicateIfExists)
         {
-            ValidationRulesCollection.AddItemGlobal(arg1 as ValidationRuleBase, arg2);
+            ValidationRulesCollection.AddItemGlobal(rule as ValidationRuleBase, duplicateIfExists);
         }
 
-        static IValidationRule GetValidationRule(Guid arg)
+        static IValidationRule GetValidationRule(Guid id)
         {
-            return AllItems.FirstOrDefault(p => p.Id.Equals(arg));
+            return AllItems.FirstOrDefault(p => p.Id.Equals(id));
         }
 
         /// <summary>
@@ -575,15 +573,15 @@ namespace CEActValidation.Settings
             List<ValidateResult> results = new List<ValidateResult>();
             foreach (ValidationRuleBase item in AllItems)
             {
-                foreach (ValidateResult datafield in item.Validate())
+                foreach (ValidateResult result in item.Validate())
                 {
                     // Each result is stamped with the owning rule's identity so callers can trace
                     // it back. Values set by the rule's own Validate are overwritten.
-                    datafield.ObjectId = item.Id;
-                    datafield.ObjectTypeString = item.GetType().Name.ToString();
-                    datafield.ObjectName = item.Name;
-                    datafield.ObjectType = ValidateResult.ObjectTypes.ValidationRule;
-                    results.Add(datafield);
+                    result.ObjectId = item.Id;
+                    result.ObjectTypeString = item.GetType().Name.ToString();
+                    result.ObjectName = item.Name;
+                    result.ObjectType = ValidateResult.ObjectTypes.ValidationRule;
+                    results.Add(result);
                 }
             }
 

@@ -39,10 +39,10 @@ namespace CEActValidation.Settings.ValidationRules
         /// Passing true gives an enabled pattern that matches any text (".*"). Passing false leaves
         /// every property at its default, and SearchPattern stays null.
         /// </summary>
-        public Pattern(bool initizalizeDefault)
+        public Pattern(bool initializeDefault)
             :this()
         {
-            if (initizalizeDefault)
+            if (initializeDefault)
             {
                 this.Enabled = true;
                 this.SearchPattern = ".*";

@@ -34,13 +34,13 @@ namespace CEActValidation.Settings.ValidationRules
             if (item == null)
             {
                 //Not found on display value. Use value as a last resort (i.e for code lists that are in both languages)
-                var i = list.Where(p => p.DisplayValue.Equals(currAlternative.Value, StringComparison.InvariantCultureIgnoreCase));
+                var matches = list.Where(p => p.DisplayValue.Equals(currAlternative.Value, StringComparison.InvariantCultureIgnoreCase));
                 // A value that matches more than one display entry is treated as a configuration
                 // error, not as a failed validation, because choosing between them would be
                 // arbitrary.
-                if (i.Count() == 1)
-                    item = i.First();
-                else if (i.Count() > 1)
+                if (matches.Count() == 1)
+                    item = matches.First();
+                else if (matches.Count() > 1)
                     //Not clear which it should be. Throw an error
                     throw new Exception($"List validation rule '{Name}' error: More than 1 instance of display value '{currAlternative.Value}' found");
             }
@@ -56,7 +56,7 @@ namespace CEActValidation.Settings.ValidationRules
                 // display text, so casing and any replace value come from the list.
                 currAlternative.Value = item.Value;
                 currAlternative.DisplayValue = item.DisplayValue;
-                return new ValidationRuleResult(true); ;
+                return new ValidationRuleResult(true);
             }
 
             // When the value is not found, only a restricted list fails; otherwise the list is
@@ -204,7 +204,7 @@ namespace CEActValidation.Settings.ValidationRules
     [Serializable()]
     public abstract class ValidationRuleListTypeBase : IMigrate, IItemsCopyPaste
     {
-        public abstract List<ValidationListItem> GenerateValues(WorkflowDocument doc, IDocumentProcess docProcess, bool AllowEmpty);
+        public abstract List<ValidationListItem> GenerateValues(WorkflowDocument doc, IDocumentProcess docProcess, bool allowEmpty);
         public List<ValidationListItem> ValuesList { get; set; } = new List<ValidationListItem>();
 
         public ValidationRuleListTypeBase()
@@ -213,8 +213,7 @@ namespace CEActValidation.Settings.ValidationRules
 
         public virtual XmlElement SaveToXml(XmlDocument xml)
         {
-            var xnMain = xml.CreateElement("ListTypeObject");
-            return xnMain;
+            return xml.CreateElement("ListTypeObject");
         }
 
         public virtual ValidationRuleListTypeBase LoadFromXml(XmlNode xnMain, bool optional)

@@ -77,9 +77,9 @@ namespace CEActValidation.Settings.ValidationRules
             // derived rule class it holds.
             XmlElement xnMain = xml.CreateElement(this.GetType().FullName);
 
-            XmlElement xnNameElem = xml.CreateElement("Id");
-            xnNameElem.InnerText = this.Id.ToString();
-            xnMain.AppendChild(xnNameElem);
+            XmlElement xnIdElem = xml.CreateElement("Id");
+            xnIdElem.InnerText = this.Id.ToString();
+            xnMain.AppendChild(xnIdElem);
 
             XmlElement nameElem = xml.CreateElement("Name");
             nameElem.InnerText = this.Name;

@@ -141,11 +141,11 @@ public class ValidationRuleFunction : ValidationRuleBase
     {
         var xnMain = base.SaveToXml(xml);
 
-        var xnMode = xml.CreateElement("FunctionType") ?? throw new InvalidOperationException("Failed to create element 'FunctionType'");
+        var xnFunctionType = xml.CreateElement("FunctionType") ?? throw new InvalidOperationException("Failed to create element 'FunctionType'");
         // The type is written as its integer value, so renumbering the enum would change the
         // meaning of saved settings.
-        xnMode.InnerText = ((int)FunctionType).ToString();
-        xnMain.AppendChild(xnMode);
+        xnFunctionType.InnerText = ((int)FunctionType).ToString();
+        xnMain.AppendChild(xnFunctionType);
 
         // The nested element must be named FunctionTypeObject, since loading looks up a child by
         // that name.

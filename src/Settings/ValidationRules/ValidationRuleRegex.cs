@@ -25,9 +25,9 @@ namespace CEActValidation.Settings.ValidationRules
         /// Only the default setup gets a starting pattern and an error text. The plain constructor
         /// leaves Patterns empty, and a rule with no patterns fails every value that is checked.
         /// </summary>
-        public ValidationRuleRegex(bool initizalizeDefault):this()
+        public ValidationRuleRegex(bool initializeDefault):this()
         {
-            if (initizalizeDefault)
+            if (initializeDefault)
             {
                 Patterns.Add(new Pattern(true));
                 ErrDescription = "Field does not match any of the given formats";

@@ -55,7 +55,7 @@ namespace CEActValidation.Settings.ValidationRules.ValidationRuleFunctions
 
             String[] countries = SettingsLoader.LoadString(xn, "Countries", optional).Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
             foreach (String country in countries)
-                this.Countries.Add((Country)(int)long.Parse(country));
+                this.Countries.Add((Country)long.Parse(country));
             return this;
         }
     }

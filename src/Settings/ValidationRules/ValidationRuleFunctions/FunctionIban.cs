@@ -34,10 +34,10 @@ namespace CEActValidation.Settings.ValidationRules.ValidationRuleFunctions
                     return new ValidationRuleResult(false, "IBAN number is not valid");
                 // IBAN check: the first four characters move to the end, letters map to 10..35 (A
                 // is 65 minus 55), and the result must be 1 mod 97.
-                String re = sourceString.Substring(4, sourceString.Length - 4) + sourceString.Substring(0, 4);
+                String rearranged = sourceString.Substring(4, sourceString.Length - 4) + sourceString.Substring(0, 4);
                 int asciiShift = 55;
                 StringBuilder sb = new StringBuilder();
-                foreach (char c in re)
+                foreach (char c in rearranged)
                 {
                     int v;
                     if (Char.IsLetter(c)) v = c - asciiShift;
@@ -45,20 +45,20 @@ namespace CEActValidation.Settings.ValidationRules.ValidationRuleFunctions
                     sb.Append(v);
 
                 }
-                String re2 = sb.ToString();
+                String digits = sb.ToString();
 
-                int firstShift = int.Parse(re2.Substring(0, 1));
+                int remainder = int.Parse(digits.Substring(0, 1));
 
                 // Reducing mod 97 one digit at a time keeps the number small, because the full
                 // digit string is far too long for an int.
-                for (int i = 1; i < re2.Length; i++)
+                for (int i = 1; i < digits.Length; i++)
                 {
-                    int x = int.Parse(re2.Substring(i, 1));
-                    firstShift *= 10;
-                    firstShift += x;
-                    firstShift %= 97;
+                    int x = int.Parse(digits.Substring(i, 1));
+                    remainder *= 10;
+                    remainder += x;
+                    remainder %= 97;
                 }
-                if (firstShift == 1)
+                if (remainder == 1)
                     return new ValidationRuleResult(true);
             }
             return new ValidationRuleResult(false, "IBAN number is not valid");

@@ -229,13 +229,13 @@ namespace CEActValidation.Settings.ValidationRules.ValidationRuleFunctions
         vat = vat.Replace("ATU", "");
         if (vat.Length != 8) return null;
         // Test checksum
-        int lastCheckSum = 0, newNr = 2;
+        int lastCheckSum = 0, weight = 2;
         for (int i = 0; i < 7; i++)
         {
           // Weights alternate 1,2,1,2,…, starting with 1 on the first digit. Products above 9 have
           // 9 subtracted, which equals their digit sum; 7 × 2 = 14 gives 5.
-          newNr = (newNr == 2) ? 1 : 2;
-          int nr = GetInt(vat[i]) * newNr;
+          weight = (weight == 2) ? 1 : 2;
+          int nr = GetInt(vat[i]) * weight;
           nr = nr > 9 ? (nr - 9) : nr;
           lastCheckSum += nr;
         }
@@ -494,10 +494,10 @@ namespace CEActValidation.Settings.ValidationRules.ValidationRuleFunctions
         }
         // The first two digits are the key and the remaining nine the base number. The key must
         // equal (12 + 3 × (base mod 97)) mod 97.
-        int nr1 = int.Parse(vat.Substring(2));
-        int nr2 = int.Parse(vat.Substring(0, 2));
+        int baseNr = int.Parse(vat.Substring(2));
+        int key = int.Parse(vat.Substring(0, 2));
         // Test first part of checksum
-        if (((12 + 3 * (nr1 % 97)) % 97) == nr2)
+        if (((12 + 3 * (baseNr % 97)) % 97) == key)
         {
           return "FR" + vat;
         }
@@ -540,7 +540,7 @@ namespace CEActValidation.Settings.ValidationRules.ValidationRuleFunctions
         vat = vat.Replace("IE", "");
         if (vat.Length != 8) return null;
         bool isMatch = true;
-        string newChar = "";
+        string digits = "";
         if (vat[0] < '0' || vat[0] > '9') { isMatch = false; }
         // First layout: a digit, then a letter, '+' or '*', then five digits and a letter. Its
         // digits are reordered into seven as "0", the five digits, then the first digit.
@@ -550,7 +550,7 @@ namespace CEActValidation.Settings.ValidationRules.ValidationRuleFunctions
         {
           if ((letter < '0') || (letter > '9')) { isMatch = false; break; }
         }
-        if (isMatch) { newChar = "0" + vat[2] + vat[3] + vat[4] + vat[5] + vat[6] + vat[0]; }
+        if (isMatch) { digits = "0" + vat[2] + vat[3] + vat[4] + vat[5] + vat[6] + vat[0]; }
         if (!isMatch)
         {
           isMatch = true;
@@ -560,15 +560,15 @@ namespace CEActValidation.Settings.ValidationRules.ValidationRuleFunctions
           {
             if ((letter < '0') || (letter > '9')) { isMatch = false; break; }
           }
-          if (isMatch) { newChar = "" + vat[0] + vat[1] + vat[2] + vat[3] + vat[4] + vat[5] + vat[6]; }
+          if (isMatch) { digits = "" + vat[0] + vat[1] + vat[2] + vat[3] + vat[4] + vat[5] + vat[6]; }
         }
         if (!isMatch) return null;
         int i = 0;
-        int newCA = (new int[] { 8, 7, 6, 5, 4, 3, 2 }).Sum(m => GetInt(newChar[i++]) * m);
-        newCA %= 23;
+        int checkIndex = (new int[] { 8, 7, 6, 5, 4, 3, 2 }).Sum(m => GetInt(digits[i++]) * m);
+        checkIndex %= 23;
         // The weighted sum mod 23 indexes this table, so 0 gives 'W', 1 gives 'A' and 22 gives
         // 'V'.
-        if ("WABCDEFGHIJKLMNOPQRSTUV"[newCA] == vat[7])
+        if ("WABCDEFGHIJKLMNOPQRSTUV"[checkIndex] == vat[7])
         {
           return "IE" + vat;
         }
@@ -924,8 +924,7 @@ namespace CEActValidation.Settings.ValidationRules.ValidationRuleFunctions
         {
           if (vat.Substring(0, 2) != "GD" && vat.Substring(0, 2) != "HA") return null;
           var rest = vat.Substring(2);
-          var tmp = rest;
-          foreach (char letter in tmp)
+          foreach (char letter in rest)
           {
             if ((letter < '0') || (letter > '9')) return null;
           }

@@ -1101,17 +1101,17 @@ namespace CEActValidation.Settings.ValidationRules
                 // to four rates. Any failure, including an empty database, is rethrown with the
                 // country value in the message.
                 TaxRatesDatabase.LoadDataList();
-                LocalDbData p = null;
+                LocalDbData countryRecord = null;
                 if (countryField != null && !string.IsNullOrWhiteSpace(countryField.Value))
                 {
                     // Try to find the record in the database by the first two characters of the country field
-                    p = TaxRatesDatabase.DataList.FirstOrDefault(p =>
+                    countryRecord = TaxRatesDatabase.DataList.FirstOrDefault(p =>
                         p.Fields[0].SearchValue.Equals( countryField.Value.Substring(0,2), StringComparison.InvariantCultureIgnoreCase));
                 }
                 // If the country is not found, take the first record in the database
-                if (p == null)
+                if (countryRecord == null)
                 {
-                    p = TaxRatesDatabase.DataList.FirstOrDefault();
+                    countryRecord = TaxRatesDatabase.DataList.FirstOrDefault();
                 }
 
                 var allTaxRates = new List<decimal>();
@@ -1121,9 +1121,9 @@ namespace CEActValidation.Settings.ValidationRules
                 {
                     // Presence is tested on SearchValue, but the rate is parsed from Key with a
                     // comma read as a decimal point.
-                    if (!string.IsNullOrWhiteSpace(p.Fields[i].SearchValue))
+                    if (!string.IsNullOrWhiteSpace(countryRecord.Fields[i].SearchValue))
                     {
-                        allTaxRates.Add( decimal.Parse(p.Fields[i].Key.Replace(",", "."), System.Globalization.CultureInfo.InvariantCulture));
+                        allTaxRates.Add( decimal.Parse(countryRecord.Fields[i].Key.Replace(",", "."), System.Globalization.CultureInfo.InvariantCulture));
                     }
                 }
 
@@ -1222,8 +1222,7 @@ namespace CEActValidation.Settings.ValidationRules
                 return 0;
             }
 
-            var result = decimal.Parse(chkVal.Replace(",", "."), System.Globalization.CultureInfo.InvariantCulture);
-            return result;
+            return decimal.Parse(chkVal.Replace(",", "."), System.Globalization.CultureInfo.InvariantCulture);
         }
 
         /// <summary>

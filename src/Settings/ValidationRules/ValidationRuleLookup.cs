@@ -189,7 +189,7 @@ namespace CEActValidation.Settings.ValidationRules
                 foreach (var valField in settings.DocumentValFields.Union(settings.BatchValFields)
                              .Where(p => p.ValidationRuleId.Equals(Id) || p.ValidationRuleId2.Equals(Id)))
                 {
-                    var field = valField.ValidationRuleField as ValidationRuleLookupField ?? valField.ValidationRuleField2 as ValidationRuleLookupField;;
+                    var field = valField.ValidationRuleField as ValidationRuleLookupField ?? valField.ValidationRuleField2 as ValidationRuleLookupField;
 
                     if (field.IsSearch)
                     {
@@ -540,7 +540,7 @@ namespace CEActValidation.Settings.ValidationRules
 #if DEBUG
                     foreach (var testData in result.Item1)
                     {
-                        var a = testData.Fields[db.RecordIdColumnIndex].ResultValue;
+                        var recordId = testData.Fields[db.RecordIdColumnIndex].ResultValue;
                     }
 #endif
                 }
@@ -653,7 +653,7 @@ namespace CEActValidation.Settings.ValidationRules
 #if DEBUG
                         foreach (var testData in result.Item1)
                         {
-                            var a = testData.Fields[db.RecordIdColumnIndex].ResultValue;
+                            var recordId = testData.Fields[db.RecordIdColumnIndex].ResultValue;
                         }
 #endif
                     }
@@ -755,29 +755,29 @@ namespace CEActValidation.Settings.ValidationRules
         {
             XmlElement element = base.SaveToXml(xml);
 
-            XmlElement elem = (XmlElement)xml.CreateElement("DatabaseId");
+            XmlElement elem = xml.CreateElement("DatabaseId");
             elem.InnerText = this.DatabaseId.ToString();
             element.AppendChild(elem);
             
-            var dynamicNameElement = (XmlElement) xml.CreateElement("DynamicDatabaseFieldName");
+            var dynamicNameElement = xml.CreateElement("DynamicDatabaseFieldName");
             dynamicNameElement.InnerText = DynamicDatabaseFieldName;
             element.AppendChild(dynamicNameElement);
             
-            var elemMultiRecordHandling = (XmlElement)xml.CreateElement("MultiRecordHandling");
+            var elemMultiRecordHandling = xml.CreateElement("MultiRecordHandling");
             elemMultiRecordHandling.InnerText = ((int)MultiRecordHandling).ToString();
             element.AppendChild(elemMultiRecordHandling);
 
-            var elemIsShowDialogOnInvalidElement = (XmlElement)xml.CreateElement("IsShowDialogOnInvalid");
+            var elemIsShowDialogOnInvalidElement = xml.CreateElement("IsShowDialogOnInvalid");
             elemIsShowDialogOnInvalidElement.InnerText = IsShowDialogOnInvalid.ToString();
             element.AppendChild(elemIsShowDialogOnInvalidElement);
             
-            var elemIsRequireWildcardElement = (XmlElement)xml.CreateElement("IsRequireWildcard");
+            var elemIsRequireWildcardElement = xml.CreateElement("IsRequireWildcard");
             elemIsRequireWildcardElement.InnerText = IsRequireWildcard.ToString();
             element.AppendChild(elemIsRequireWildcardElement);
             
-            elemIsShowDialogOnInvalidElement = (XmlElement)xml.CreateElement("DialogCaption");
-            elemIsShowDialogOnInvalidElement.InnerText = DialogCaption;
-            element.AppendChild(elemIsShowDialogOnInvalidElement);
+            var elemDialogCaptionElement = xml.CreateElement("DialogCaption");
+            elemDialogCaptionElement.InnerText = DialogCaption;
+            element.AppendChild(elemDialogCaptionElement);
             
             XmlNode fieldsElement = xml.CreateElement("Fields");
             element.AppendChild(fieldsElement);
@@ -805,8 +805,8 @@ namespace CEActValidation.Settings.ValidationRules
             this.Fields.Clear();
             foreach (XmlNode node in fieldLinks)
             {
-                var type = new ValidationRuleLookupField();
-                this.Fields.Add((IValidationRuleField)type.LoadFromXml(node, optional));
+                var field = new ValidationRuleLookupField();
+                this.Fields.Add(field.LoadFromXml(node, optional));
             }
             
             return this;

@@ -22,7 +22,7 @@ namespace CEActValidation
         /// <summary>
         /// Locates the corresponding class in the scripting assembly and instantiates it
         /// </summary>
-        public void Initialize(string Name, System.IProgress<ProgressMessage> progress, int processId, IDocumentProcess docProcess, Guid projectId)
+        public void Initialize(string name, System.IProgress<ProgressMessage> progress, int processId, IDocumentProcess docProcess, Guid projectId)
         {
             Type type = null;
             // In the designer the script comes from the project being edited. In every other
@@ -41,7 +41,7 @@ namespace CEActValidation
                         {
                             // Class names are matched ignoring case, and the first exported type
                             // that matches is used.
-                            type = Assembly.Load(result.InMemoryAssembly, result.InMemorySymbolStore).ExportedTypes.FirstOrDefault(p => p.Name.Equals(Name, StringComparison.InvariantCultureIgnoreCase));
+                            type = Assembly.Load(result.InMemoryAssembly, result.InMemorySymbolStore).ExportedTypes.FirstOrDefault(p => p.Name.Equals(name, StringComparison.InvariantCultureIgnoreCase));
                         }
                         else
                         {
@@ -57,16 +57,16 @@ namespace CEActValidation
                             throw new Exception("Scripting assembly was not loaded");
                         }
 
-                        type = assembly.ExportedTypes.FirstOrDefault(p => p.Name.Equals(Name, StringComparison.InvariantCultureIgnoreCase));
+                        type = assembly.ExportedTypes.FirstOrDefault(p => p.Name.Equals(name, StringComparison.InvariantCultureIgnoreCase));
                     }
                     break;
                 default:
-                    var ass = AppDomain.CurrentDomain.GetAssemblies().FirstOrDefault<Assembly>(p => p.FullName.Contains(projectId.ToString()));
-                    if (ass == null)
+                    var scriptAssembly = AppDomain.CurrentDomain.GetAssemblies().FirstOrDefault(p => p.FullName.Contains(projectId.ToString()));
+                    if (scriptAssembly == null)
                     {
                         throw new Exception("Scripting assembly was not loaded");
                     }
-                    type = ass.ExportedTypes.FirstOrDefault(p => p.Name.Equals(Name, StringComparison.InvariantCultureIgnoreCase));
+                    type = scriptAssembly.ExportedTypes.FirstOrDefault(p => p.Name.Equals(name, StringComparison.InvariantCultureIgnoreCase));
                     break;
             }
 
@@ -74,7 +74,7 @@ namespace CEActValidation
             // then does nothing, with ProcessDocumentValidated returning false.
             if (type == null)
             {
-                progress.Report(new ProgressMessage("Validation activity script " + Name + " has no corresponding class in scripting solution", processId, ProgressTypes.Warning));
+                progress.Report(new ProgressMessage("Validation activity script " + name + " has no corresponding class in scripting solution", processId, ProgressTypes.Warning));
                 return;
             }
 
@@ -82,19 +82,19 @@ namespace CEActValidation
             // constructor, otherwise the cast or the creation throws.
             this.script = (ValidationScriptBase)Activator.CreateInstance(type);
             script.SourceApplication = SourceApplications.Verifier;
-            Action<string> action = new Action<string>(
+            Action<string> logSuccess =
                     (string s) =>
                     {
                         progress.Report(new ProgressMessage(s, processId, ProgressTypes.Success));
-                    });
-            Action<string> action1 = new Action<string>(
+                    };
+            Action<string> logWarning =
                    (string s) =>
                    {
                        progress.Report(new ProgressMessage(s, processId, ProgressTypes.Warning));
-                   });
+                   };
             // LogInfo is reported as a warning and LogMsg as a success.
-            script.LogInfo = action1;
-            script.LogMsg = action;
+            script.LogInfo = logWarning;
+            script.LogMsg = logSuccess;
             // The script gets its own wrapper around the process it was initialised with, separate
             // from the wrappers the batch events build.
             script.Batch = new SCProcess();

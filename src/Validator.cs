@@ -155,7 +155,7 @@ namespace CEActValidation
             if (ValidateFields(settings, docProcess.ExtractionResults, null, settings.BatchValFields, (settings.PartialRelease && !docProcess.PartialValidationPrevention), docProcess) || isValidationModuleNeeded)
             {
                 //REMARK : when changing anything on partial release, check code of GUI frms and modules
-                if (!(settings.PartialRelease && !docProcess.PartialValidationPrevention && settings.PartialRelease && !docProcess.PartialValidationPrevention && docProcess.AllExportDocuments.Any(p => p.IsPartialValidationValid != false && !p.IsProcessCompleted)))
+                if (!(settings.PartialRelease && !docProcess.PartialValidationPrevention && docProcess.AllExportDocuments.Any(p => p.IsPartialValidationValid != false && !p.IsProcessCompleted)))
                 {
                     // Partial validation flags are reset to null on every export document, so the
                     // validation module starts without results left from an earlier partial run.
@@ -249,21 +249,21 @@ namespace CEActValidation
             //Pre-adjust optional empty tables
             foreach (var field in results.Results)
             {
-                ValidationFormTable? fld = settings.BatchTemplate.GetFieldTable(field.ExtractionField.Name);
-                if (fld == null)
+                ValidationFormTable? table = settings.BatchTemplate.GetFieldTable(field.ExtractionField.Name);
+                if (table == null)
                 {
-                    fld = settings.DocumentTemplate.GetFieldTable(field.ExtractionField.Name);
+                    table = settings.DocumentTemplate.GetFieldTable(field.ExtractionField.Name);
                 }
 
                 // A table that may be empty counts as empty only when every one of its columns
                 // holds exactly one blank alternative. Such a field is confirmed at once and gets
                 // no placeholder alternative.
-                if (fld != null && fld.AllowEmptyTable)
+                if (table != null && table.AllowEmptyTable)
                 {
                     bool bIsEmpty = true;
                     if (bIsEmpty)
                     {
-                        foreach (ValidationFormTableTextbox rtfld in fld.Fields)
+                        foreach (ValidationFormTableTextbox rtfld in table.Fields)
                         {
                             // First throws if a table column has no extraction result. Every
                             // column of an empty-allowed table must therefore exist in the
@@ -608,11 +608,6 @@ namespace CEActValidation
         }
 
         /// <summary>
-        /// Removes the OCR characters from the image which had their remove zone specified
-        /// </summary>
-        /// <param name="doc">Current document</param>
-        /// <param name="valFields">Fields</param>
-        /// <summary>
         /// The profile a document is validated with. In a Multi profile, the first mapping whose
         /// DocumentType matches any type of the document wins, compared without case. If nothing
         /// matches, this is null and the document counts as unmapped.
@@ -626,6 +621,11 @@ namespace CEActValidation
             return settings.ProfileMappings.FirstOrDefault(p => doc.DocumentTypes.Any(q => q.Name.Equals(p.DocumentType, StringComparison.InvariantCultureIgnoreCase)))?.Profile;
         }
 
+        /// <summary>
+        /// Removes the OCR characters from the image which had their remove zone specified
+        /// </summary>
+        /// <param name="doc">Current document</param>
+        /// <param name="valFields">Fields</param>
         private void RemoveZones(WorkflowDocument doc, List<ValidationField> valFields)
         {
             List<OcrLine> zones = new List<OcrLine>();
@@ -897,7 +897,7 @@ namespace CEActValidation
                     {
                         for (int i = 1; i < AltCount; i++)
                         {
-                            field.Alternatives.Add(ObjectCopier.Clone((field.Alternatives[0] as Alternative) as Alternative)!);
+                            field.Alternatives.Add(ObjectCopier.Clone(field.Alternatives[0] as Alternative)!);
                         }
                     }
 

@@ -243,8 +243,7 @@ namespace CEActValidation
 
         public override List<ValidateResult> Validate()
         {
-            var vs = new List<ValidateResult>();
-            return vs;
+            return new List<ValidateResult>();
         }
 
         public override void UpdateFromStored(RulePasteLogic logic)

@@ -68,7 +68,7 @@ namespace CEActValidation
                         LookupTypeObject = new ValidationFormLookupValidationRule();
                         break;
                     // An undefined value, for example a bad integer from XML, throws here.
-                    default: throw new Exception("Unknown validation form lookup type: " + lookupType.ToString()); ;
+                    default: throw new Exception("Unknown validation form lookup type: " + lookupType.ToString());
                 }
             }
         }
@@ -122,7 +122,7 @@ namespace CEActValidation
             Text = SettingsLoader.LoadString(xnMain, "Text", optional);
             DialogTitle = SettingsLoader.LoadString(xnMain, "DialogTitle", optional);
             Icon = SettingsLoader.LoadString(xnMain, "Icon", optional);
-            // LookupType must be set before line 284, because the setter replaces
+            // LookupType must be set before LookupTypeObject.LoadFromXml, because the setter replaces
             // LookupTypeObject.
             LookupType = (ValidationFormLookupTypes)SettingsLoader.LoadInteger(xnMain, "LookupType", optional);
             Shortcut = (Shortcuts)SettingsLoader.LoadInteger(xnMain, "Shortcut", optional);

@@ -27,9 +27,7 @@ namespace CEActExtraction.Settings
         /// </summary>
         public List<ValidateResult> Validate(List<Guid> ParentIds)
         {
-            var vs = new List<ValidateResult>();
-
-            return vs;
+            return new List<ValidateResult>();
         }
 
         #endregion

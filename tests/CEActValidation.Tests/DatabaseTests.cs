@@ -53,10 +53,7 @@ public class DatabaseTests : IDisposable
         }
         // The record id column is not one of the selected columns
         database.SelectedColumns = ["CustNo", "Name", "City"];
-        if (database is LocalDatabase local)
-            local.RecordIdColumn = "Id";
-        else
-            ((RelationalDatabase)database).RecordIdColumn = "Id";
+        database.RecordIdColumn = "Id";
         DatabasesCollection.AllItems.Add(database);
         return database;
     }

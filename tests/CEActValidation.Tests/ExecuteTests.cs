@@ -48,13 +48,6 @@ public class ExecuteTests : IDisposable
         return profile;
     }
 
-    static ExtractionResult Field(string name, string value)
-    {
-        var result = new ExtractionResult { ExtractionField = new ExtractionField { Name = name } };
-        result.Alternatives.Add(new Alternative { Value = value });
-        return result;
-    }
-
     WorkflowDocument Document(string type, string file, int pageCount, params ExtractionResult[] fields)
     {
         var doc = new WorkflowDocument { StoredName = type, DocumentTypes = { new DocumentType { Name = type } } };
@@ -79,10 +72,10 @@ public class ExecuteTests : IDisposable
     public void EachDocumentIsValidatedWithItsMappedProfileAndInvalidFieldsFailTheBatch()
     {
         var batch = new DocumentProcess { ProcessId = 7 };
-        batch.ExtractionResults.Results.Add(Field("Batch", "B1"));
-        batch.Documents.Add(Document("Order", "order.pdf", 1, Field("Number", "ABC")));
+        batch.ExtractionResults.Results.Add(RuleTests.Field("Batch", "B1"));
+        batch.Documents.Add(Document("Order", "order.pdf", 1, RuleTests.Field("Number", "ABC")));
         // The invoice profile has no rule on Number, and its required Total is blank.
-        var invoice = Document("Invoice", "invoice.pdf", 1, Field("Number", "ABC"), Field("Total", " "));
+        var invoice = Document("Invoice", "invoice.pdf", 1, RuleTests.Field("Number", "ABC"), RuleTests.Field("Total", " "));
         batch.Documents.Add(invoice);
 
         var ex = Assert.Throws<Exception>(() => new Validator(new Progress<ProgressMessage>(), 7, CancellationToken.None).Execute(batch, MultiProfile(), new Populator()));
@@ -98,7 +91,7 @@ public class ExecuteTests : IDisposable
     [InlineData("Order", "order.pdf", 2, "Validation requires all pages to be processed by Advanced Recognition with validation page generation. Pagecount: 2 - Validation pages: 1")]
     public void DocumentsTheValidationModuleCannotShowStopTheRun(string type, string file, int pageCount, string message)
     {
-        var batch = new DocumentProcess { Documents = { Document(type, file, pageCount, Field("Number", "1")) } };
+        var batch = new DocumentProcess { Documents = { Document(type, file, pageCount, RuleTests.Field("Number", "1")) } };
 
         var ex = Assert.Throws<Exception>(() => new Validator(new Progress<ProgressMessage>(), 1, CancellationToken.None).Execute(batch, MultiProfile(), new Populator()));
 
@@ -113,7 +106,7 @@ public class ExecuteTests : IDisposable
         try
         {
             var single = Profile("Single", new ValidationField { Name = "Number", FormatterId = broken.Id });
-            var batch = new DocumentProcess { Documents = { Document("Order", "order.pdf", 1, Field("Number", "12")) } };
+            var batch = new DocumentProcess { Documents = { Document("Order", "order.pdf", 1, RuleTests.Field("Number", "12")) } };
 
             var ex = Assert.Throws<Exception>(() => new Validator(new Progress<ProgressMessage>(), 1, CancellationToken.None).Execute(batch, single, new Populator()));
 
@@ -132,7 +125,7 @@ public class ExecuteTests : IDisposable
         var table = new ValidationFormTable { Name = "Lines", AllowEmptyTable = true };
         table.Fields.Add(new ValidationFormTableTextbox { Name = "qty" });
         single.DocumentTemplate.Tabs.Add(new ValidationFormTab { Name = "Lines", Items = { table } });
-        var qty = Field("Qty", "");
+        var qty = RuleTests.Field("Qty", "");
         var batch = new DocumentProcess { Documents = { Document("Order", "order.pdf", 1, qty) } };
 
         new Validator(new Progress<ProgressMessage>(), 1, CancellationToken.None).Execute(batch, single, new Populator());
@@ -149,8 +142,8 @@ public class ExecuteTests : IDisposable
         main.PartialRelease = true;
         main.AllowUnmappedDocuments = true;
         profiles.SelectMany(p => p.DocumentValFields).ToList().ForEach(p => p.IsVisible = true);
-        var valid = Document("Order", "valid.pdf", 1, Field("Number", "12"));
-        var invalid = Document("Order", "invalid.pdf", 1, Field("Number", "ABC"));
+        var valid = Document("Order", "valid.pdf", 1, RuleTests.Field("Number", "12"));
+        var invalid = Document("Order", "invalid.pdf", 1, RuleTests.Field("Number", "ABC"));
         var memo = Document("Memo", "memo.pdf", 1);
         var batch = new DocumentProcess { Documents = { valid, invalid, memo } };
         // Values confirmed at the start need no new confirmation, so only an invalid value holds

@@ -63,7 +63,7 @@ public class InvoiceTests : IDisposable
         doc.ExtractionResults.Results.Add(new ExtractionResult { ExtractionField = new ExtractionField { Name = "Country" }, Value = country });
         var docProcess = new DocumentProcess { Documents = { doc } };
 
-        var result = ((IValidationRuleMulti)rule).ExecuteMulti(doc, doc.ExtractionResults.Results, docProcess, 1, new Progress<ProgressMessage>(), CancellationToken.None, settings);
+        var result = rule.ExecuteMulti(doc, doc.ExtractionResults.Results, docProcess, 1, new Progress<ProgressMessage>(), CancellationToken.None, settings);
         return (result, doc.ExtractionResults.Results.ToDictionary(p => p.ExtractionField.Name, p => p));
     }
 

@@ -79,7 +79,7 @@ public class ScriptingTests : IDisposable
         Global.ExecutingAssembly = ExecutingAssembly.Process;
         Assert.NotNull(await Scripting.GetCompilationAssembly());
         var rule = new ValidationRuleScript { ProjectId = projectId, Name = "StartsWithPo" };
-        var field = Field("OrderNo", "12345");
+        var field = RuleTests.Field("OrderNo", "12345");
 
         var result = rule.Execute(null, field, 1, progress, default, SrcApplications.Validation, null);
 
@@ -109,7 +109,7 @@ public class ScriptingTests : IDisposable
         Global.ExecutingAssembly = ExecutingAssembly.Instance;
         // Naming it in the editor keeps the class already written
         var formatter = new FieldFormatterScript { ProjectId = projectId, Name = "UpperCase" };
-        var field = Field("Code", "ab-1", "");
+        var field = RuleTests.Field("Code", "ab-1", "");
 
         Assert.Equal("AB-1", formatter.Execute(null, field, 1, progress, default, SrcApplications.Validation));
         Assert.Equal("AB-1", field.Value);
@@ -261,7 +261,7 @@ public class ScriptingTests : IDisposable
         {
             var settings = new ValidationSettings { Name = profileName, ProjectId = projectId };
             settings.DocumentValFields.Add(new ValidationField { Name = "OrderNo", IsVisible = true, ValidationRuleId = rule.Id });
-            var field = Field("OrderNo", orderNo);
+            var field = RuleTests.Field("OrderNo", orderNo);
             field.IsValidationConfirmedInitial = true;
             var doc = new WorkflowDocument { Media = { new Medium { FileName = "order.pdf" } }, DocumentTypes = { new DocumentType { Name = "Invoice" } } };
             doc.ExtractionResults.Results.Add(field);
@@ -280,12 +280,5 @@ public class ScriptingTests : IDisposable
     {
         Directory.CreateDirectory(Path.Combine(folder, project, folderName));
         File.WriteAllText(Path.Combine(folder, project, folderName, name + ".cs"), text);
-    }
-
-    static ExtractionResult Field(string name, params string[] values)
-    {
-        var field = new ExtractionResult { ExtractionField = new ExtractionField { Name = name } };
-        field.Alternatives.AddRange(values.Select(p => new Alternative { Value = p }));
-        return field;
     }
 }

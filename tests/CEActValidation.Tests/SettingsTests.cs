@@ -58,7 +58,7 @@ public class SettingsTests : IDisposable
     public void ProjectFileLoadsEveryRuleAndFormatterTypeAndStopsOnAClashingLinkedId()
     {
         var list = new ValidationRuleList { Name = "Yes/No", IsRestricted = true };
-        ((ValidationRuleListTypeFixed)list.ListTypeObject).ValuesList.Add(new ValidationListItem("Y"));
+        list.ListTypeObject.ValuesList.Add(new ValidationListItem("Y"));
         var lookup = new ValidationRuleLookup { Name = "Supplier" };
         var rules = new ValidationRuleBase[]
         {
